@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ScaleAdaptiveImage : MonoBehaviour {
+    
+    public Sprite[] sprites;
+    private int currentSpriteIndex = 0;
+
+    private RectTransform canvasRectTransform;
+    private float pixelWidth;
+    
+
+    private float CalcPixelWidth() {
+        float w = Mathf.Abs(GetComponent<RectTransform>().sizeDelta.x * this.transform.lossyScale.x);
+        // Converts canvas units to screen pixels using the root canvas width.
+        return w * Screen.width / canvasRectTransform.sizeDelta.x;
+    }
+
+    public void Start () {        
+        canvasRectTransform = GetComponentInParent<Canvas>().rootCanvas.GetComponent<RectTransform>();
+        // Sorted by texture width in ascending order, so a higher index means a higher resolution.
+        System.Array.Sort(sprites, delegate(Sprite x, Sprite y) {
+            return x.texture.width - y.texture.width;
+        });        
+    }
+
+    private static System.Comparison<Sprite> sh;
+}
