@@ -30,11 +30,7 @@ public class AdvanceTutorialDeathCounter : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Unity never calls this name as a physics message, so leaving the trigger does not clear the
-    /// flag.
-    /// </summary>
-    void OnTriggerFalse2D(Collider2D col)
+    void OnTriggerExit2D(Collider2D col)
     {
         if (col.gameObject.tag.Equals("Character"))
         {

@@ -26,7 +26,7 @@ public class AltDeathCounter : MonoBehaviour {
         }
     }
 
-    void OnTriggerFalse2D(Collider2D col)
+    void OnTriggerExit2D(Collider2D col)
     {
         if (col.gameObject.tag.Equals("Character"))
         {

@@ -11,6 +11,8 @@ public class AltSlowMotionTrigger : MonoBehaviour {
     public AltTutorialController tutorialController;
     public bool ovoInSlowMotion = false;
 
+    private int tapHintFramesPerSecond;
+
 
     void OnTriggerEnter2D(Collider2D col)
     {
@@ -19,9 +21,11 @@ public class AltSlowMotionTrigger : MonoBehaviour {
             TimeUtil.SetTimeScaleAndChangeFixedTimeStep(tutorialController.slowMotionTimeScale);
             ovoInSlowMotion = true;
             tutorialController.tapHint.SetActive(true);
-            // The hint's frame rate is divided by the time scale so it looks normal in slow
-            // motion, e.g. 12 fps at 0.1 becomes 120; the value is not restored here.
-            tutorialController.tapHint.GetComponent<SVGImporter.SVGFrameAnimator>().framesPerSecond = (int)(tutorialController.tapHint.GetComponent<SVGImporter.SVGFrameAnimator>().framesPerSecond / tutorialController.slowMotionTimeScale);
+            // The hint's own frame rate is divided by the time scale so it looks normal in slow
+            // motion, e.g. 12 fps at 0.1 becomes 120, on every entry alike.
+            if (tapHintFramesPerSecond == 0)
+                tapHintFramesPerSecond = tutorialController.tapHint.GetComponent<SVGImporter.SVGFrameAnimator>().framesPerSecond;
+            tutorialController.tapHint.GetComponent<SVGImporter.SVGFrameAnimator>().framesPerSecond = (int)(tapHintFramesPerSecond / tutorialController.slowMotionTimeScale);
             tutorialController.holdRightHint.transform.localScale = Vector3.zero;
             tutorialController.holdRightHint.SetActive(true);
             // The duration is multiplied by the time scale, likely so the tween takes about 0.5 s

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Xyz.Garnero;
 using System.Collections;
 using DG.Tweening;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Xyz.Garnero;
 using System.Collections.Generic;
 
 public class CheckpointManager : MonoBehaviour {

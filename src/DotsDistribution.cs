@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Xyz.Garnero;
 using UnityEngine;
 
 public class DotsDistribution : MonoBehaviour {

@@ -139,11 +139,8 @@ public class DotsManager:MonoBehaviour
                     dotsList[j].transform.localScale = Vector3.one * (bitcode[l].Equals('1') ? dotNormalScale : dotSmallScale);
                 }
                 dotsList[j].GetComponent<SVGImage>().vectorGraphics = markCode[j].Equals('1') ? blackDot : whiteDot;
-				if(bitcode[l].Equals('0')) {
-					// Color is only ever set to black, never back to another color, so a reused
-					// dot keeps it.
-					dotsList[j].GetComponent<SVGImage>().color = Color.black;
-				}
+				// A dot not yet collected is black; a reused dot goes back to white once collected.
+				dotsList[j].GetComponent<SVGImage>().color = bitcode[l].Equals('0') ? Color.black : Color.white;
                 dotsList[j].GetComponent<RectTransform>().anchoredPosition = new Vector2(Mathf.Cos(Mathf.Deg2Rad * angle), Mathf.Sin(Mathf.Deg2Rad * angle)) * radius;
             }
             j++;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Xyz.Garnero;
 
 public class DynamicEdgeUtil : MonoBehaviour {
     [System.Serializable]

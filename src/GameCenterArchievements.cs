@@ -15,8 +15,8 @@ public class GameCenterArchievements : MonoBehaviour
 
 
     /// <summary>
-    /// Holds the mapped platform ids, not the keys passed in, so the Contains check above does not
-    /// match them.
+    /// Holds the mapped platform ids, not the keys passed in; ReportAchievement looks up the mapped
+    /// id of its key here.
     /// </summary>
     public static HashSet<string> reported = new HashSet<string>();
     private static Dictionary<string,string> idsMapping = new Dictionary<string, string>();
@@ -27,7 +27,7 @@ public class GameCenterArchievements : MonoBehaviour
     /// </summary>
     public static void ReportAchievement(string id)
     {
-        if(!reported.Contains(id))
+        if(!reported.Contains(idsMapping.ContainsKey(id) ? idsMapping[id] : id))
         {
             if (idsMapping.ContainsKey(id))
             {

@@ -61,19 +61,26 @@ public class HistoryManager:MonoBehaviour
         currentLevel = level;
         currentChapter = chapter;
         currentPage = 0;
-        // Each chapter needs at least three lines, or the indexing throws.
-        textBlock.text = allHistory[currentLevel][currentChapter][currentPage] + "\n" +
-            allHistory[currentLevel][currentChapter][currentPage + 1] + "\n" +
-        allHistory[currentLevel][currentChapter][currentPage + 2];
+        ShowPage();
+    }
+
+    /// <summary>
+    /// Shows three lines from currentPage on, or as many as the chapter still has.
+    /// </summary>
+    private void ShowPage()
+    {
+        string[] lines = allHistory[currentLevel][currentChapter];
+        textBlock.text = string.Join("\n", lines, currentPage, Math.Min(3, lines.Length - currentPage));
     }
 
     public void ShowNextPage()
     {
-        // Clamps the page to the last line; only currentPage changes, the text is not updated.
+        // Clamps the page to the last line.
         if ((currentPage += 1) >= allHistory[currentLevel][currentChapter].Length)
         {
             currentPage--;
         }
+        ShowPage();
     }
 
     public void ShowPreviousPage()
@@ -83,5 +90,6 @@ public class HistoryManager:MonoBehaviour
         {
             currentPage++;
         }
+        ShowPage();
     }
 }

@@ -103,6 +103,14 @@ public class ImageAnimation : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Seconds that one play of the frames takes at framesPerSecond.
+    /// </summary>
+    public float Duration()
+    {
+        return (float)FramesCount / framesPerSecond;
+    }
+
     public void DisableSVGImage()
     {
         if (image) image.enabled = false;

@@ -2,7 +2,6 @@ using System;
 using SVGImporter;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 using UnityEngine.UI;
 
 public class LevelInfoAnimationController : MonoBehaviour {
@@ -109,14 +108,17 @@ public class LevelInfoAnimationController : MonoBehaviour {
         sequence.AppendCallback(() => {
             animator.gameObject.SetActive(true);
             animator.Play();
-            // A handler is added on each call. Input is turned back on and the caller is told only
-            // when the animator pauses, which is taken to be the end of its animation.
-            animator.PauseEvent += () => {
+            // Input is turned back on and the caller is told only when the animator pauses, which
+            // is taken to be the end of its animation; the handler then removes itself.
+            System.Action onPause = null;
+            onPause = () => {
+                animator.PauseEvent -= onPause;
                 Spiral.Instance.SetInputState(true);
                 if (onFinishAnimation != null) {
                     onFinishAnimation();
                 }
             };
+            animator.PauseEvent += onPause;
         });
 
         sequence.Play();

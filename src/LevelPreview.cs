@@ -3,7 +3,6 @@ using SVGImporter;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -1282,6 +1281,7 @@ public class LevelPreview : MonoBehaviour
         // On the newest level its spacing is looser.
         bool isSwitcherVisible = !isCurrentLevelAvailable || DataManager.containedData.isGameFinished;
         chapterSwitcherParent.gameObject.SetActive(true);
+        levelPic.gameObject.SetActive(true);
         for (int i = 0; i < rounds.childCount; ++i)
         {
             rounds.GetChild(i).gameObject.SetActive(true);

@@ -44,6 +44,8 @@ public class LevelPreviewCamera : MonoBehaviour
         EasyTouch.On_Pinch -= OnPinch;
         EasyTouch.On_TouchStart2Fingers -= OnTouchStart2Fingers;
         EasyTouch.On_DoubleTap -= OnDoubleTap;
+        EasyTouch.On_Cancel2Fingers -= OnTouchStart;
+        EasyTouch.On_SimpleTap -= OnSimpleTap;
         instance = null;
     }
 

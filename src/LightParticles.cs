@@ -117,6 +117,11 @@ public class LightParticles : MonoBehaviour
             visibilityTriggerObject = gameObject;
         }
 
+        if (finalizeAtLevelFinish)
+        {
+            Character.Instance.CollectedFinalSymbolEvent += Final;
+        }
+
         // The trigger object reports visibility changes back to this component.
         visibilityTriggerObject.AddComponent<VisiblityTrigger>();
         visibilityTriggerObject.GetComponent<VisiblityTrigger>().particles = this;

@@ -171,7 +171,7 @@ public class Lightning : MonoBehaviour {
             // world; otherwise it is re-enabled.
             if (Character.Instance.lastEnteredPlatform == movingPlatform) {
                 if (Character.Instance.InBlackWorld) {
-                    if (movingPlatform.color == Materia.Colour.RED) {
+                    if (movingPlatform.color == Materia.Colour.BLACK) {
                         box.enabled = false;
                     } else if(movingPlatform.color == Materia.Colour.WHITE) {
                         box.enabled = true;
@@ -179,7 +179,7 @@ public class Lightning : MonoBehaviour {
                 } else {
                     if (movingPlatform.color == Materia.Colour.WHITE) {
                         box.enabled = false;
-                    } else if (movingPlatform.color == Materia.Colour.RED) {
+                    } else if (movingPlatform.color == Materia.Colour.BLACK) {
                         box.enabled = true;
                     }
                 }

@@ -166,6 +166,7 @@ public class MainCamera : MonoBehaviour
         if (VideoManager.Active != null)
         {
             Character.Instance.inputFromPlayer = false;
+            VideoManager.Active.PlaybackEndEvent += ActivateCamera;
         }
     }
 

@@ -102,6 +102,8 @@ public class MobileMenu : MonoBehaviour
 
         DataManager.Init();
 
+        Game.Instance.LogoSceneHasFinishedEvent += Init;
+
         float aspect = ((float)Screen.width) / Screen.height;
 
         // On screens wider than 16:9, such as 2340x1080 (about 2.17), the UI scales by height so

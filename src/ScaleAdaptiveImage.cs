@@ -22,6 +22,15 @@ public class ScaleAdaptiveImage : MonoBehaviour {
         System.Array.Sort(sprites, delegate(Sprite x, Sprite y) {
             return x.texture.width - y.texture.width;
         });        
+
+        // Shows the smallest sprite at least as wide as the image on screen, else the largest.
+        pixelWidth = CalcPixelWidth();
+        currentSpriteIndex = sprites.Length - 1;
+        for (int i = sprites.Length - 1; i >= 0; i--) {
+            if (sprites[i].texture.width >= pixelWidth)
+                currentSpriteIndex = i;
+        }
+        GetComponent<Image>().sprite = sprites[currentSpriteIndex];
     }
 
     private static System.Comparison<Sprite> sh;

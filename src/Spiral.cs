@@ -190,8 +190,7 @@ public class Spiral : MonoBehaviour
 
     private void InputControl()
     {
-        // A mouse-only frame still reaches Input.touches[0] below, and that throws when touchCount
-        // is 0.
+        // A frame with no touch reads the mouse instead.
         if (Input.touchCount == 0 && !Input.GetMouseButton(0) && !Input.GetMouseButtonUp(0))
             return;
 
@@ -199,10 +198,24 @@ public class Spiral : MonoBehaviour
         float deltaTime;
         TouchPhase phase;
 
-        var touch = Input.touches[0];
-        position = touch.position;
-        deltaTime = touch.deltaTime;
-        phase = touch.phase;
+        if (Input.touchCount > 0)
+        {
+            var touch = Input.touches[0];
+            position = touch.position;
+            deltaTime = touch.deltaTime;
+            phase = touch.phase;
+        }
+        else
+        {
+            position = Input.mousePosition;
+            deltaTime = Time.deltaTime;
+            if (Input.GetMouseButtonUp(0))
+                phase = TouchPhase.Ended;
+            else if (Input.GetMouseButtonDown(0))
+                phase = TouchPhase.Began;
+            else
+                phase = position == previousTouchPosition ? TouchPhase.Stationary : TouchPhase.Moved;
+        }
 
         var point = position - new Vector2(Screen.width / 2f, Screen.height / 2f);
         //screen space to canvas space

@@ -83,12 +83,13 @@ public class SpriteAnimation : MonoBehaviour
                 currentFrame += playbackDirection;
             }
 
-            // DEFAULT stops through OnPause once it passes the last frame; LOOP wraps back to 0;
+            // DEFAULT stops on the last frame through OnPause; LOOP wraps back to 0;
             // PING_PONG turns round on the last frame, so with 3 frames it plays 0,1,2,2,1,0,0,1.
             if (currentFrame >= frames.Length)
             {
                 if (loopType == LoopType.DEFAULT)
                 {
+                    currentFrame = frames.Length - 1;
                     OnPause();
                 }
                 else if (loopType == LoopType.PING_PONG)

@@ -81,7 +81,7 @@ public class TwinkleLight : MonoBehaviour
 
             // Moves the character into the world that matches this light's colour only when it is
             // in the other world.
-            if (character.InBlackWorld && color == Materia.Colour.white || !character.InBlackWorld && color == Materia.Colour.black)
+            if (character.InBlackWorld && color == Materia.Colour.WHITE || !character.InBlackWorld && color == Materia.Colour.BLACK)
                 character.InBlackWorld = !character.InBlackWorld;
 
             isActive = true;

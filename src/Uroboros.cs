@@ -65,7 +65,7 @@ public class Uroboros : MonoBehaviour
                 currentSpeed = 1f;
                 FollowTarget(lastCheckpointTransform);
                 // Goes back to chasing the character once the respawn time has passed.
-                Invoke("FollowCharacter", Character.Instance.respawnLengthMillisec / 1000f);
+                Invoke("FollowCharacter", (float)(Character.Instance.respawnLengthMillisec / 1000f));
             }
         }
     }
