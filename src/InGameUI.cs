@@ -152,7 +152,7 @@ public class InGameUI :  MonoBehaviour {
         joystickHintAnimation.Play();
         // Duration here is one loop (delay + 3 × 0.55 + 1.5); with no delay that is 3.15 s, and
         // the tap hint waits this long before it starts.
-        tapDelayTime = (float)joystickHintAnimation.Duration();
+        tapDelayTime = (float)joystickHintAnimation.Duration(false);
     }
     void PlayButtonsHintAnimation(float prependAnimationTime) {
         controlButtons.SetActive(true);
@@ -177,7 +177,7 @@ public class InGameUI :  MonoBehaviour {
         buttonsHintAnimation.Play();
         // One loop takes 4 × 0.5 + 1.5 = 3.5 s plus the delay, and the tap hint is held back by
         // that amount.
-        tapDelayTime = (float)buttonsHintAnimation.Duration();
+        tapDelayTime = (float)buttonsHintAnimation.Duration(false);
     }
     void PlayTapHintAnimation() {
         tapAnimator.JumpToFirstFrame();

@@ -1,6 +1,10 @@
 // Test helpers: a fresh engine and data folder for each test, and the example's scenes.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using GooglePlayGames;
+using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
@@ -12,9 +16,41 @@ public static class World
     public static string Fresh()
     {
         Host.Reset();
+        // The scripts' static state outlives the objects, as it would between two launches of the app.
+        typeof(DataManager).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        ((Dictionary<string, string>)typeof(GameCenterArchievements).GetField("idsMapping", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        GameCenterArchievements.reported.Clear();
+        MobileMenu.isInitialized = false;
+        MobileMenu.isFirstGameStart = false;
+        EasyTouch.ClearHandlers();
+        PlayGamesPlatform.Activated = false;
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", folder);
+        return folder;
+    }
+
+    /// <summary>A fresh world with the example's scenes, launched and run for the given seconds.</summary>
+    public static string Launch(float seconds = 6f)
+    {
+        string folder = Fresh();
+        Scenes.Launch();
+        Host.Run(seconds);
+        return folder;
+    }
+
+    /// <summary>A launch on a save file written as a later run would find it.</summary>
+    public static string LaunchLater(Action edit = null, float seconds = 6f)
+    {
+        string folder = Fresh();
+        DataManager.Init();
+        DataManager.containedData.isFirstGameLaunch = false;
+        if (edit != null)
+            edit();
+        DataManager.UpdateLocalDataFile();
+        typeof(DataManager).GetField("isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Scenes.Launch();
+        Host.Run(seconds);
         return folder;
     }
 
