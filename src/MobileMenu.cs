@@ -134,6 +134,7 @@ public class MobileMenu : MonoBehaviour
         isInitialized = true;
 
         if (DataManager.containedData.isFirstGameLaunch) {
+            isFirstGameStart = DataManager.containedData.isFirstGameLaunch;
             isLaunchingChapterFromLevelPreview = false;
 
             MobileMenu.Instance.backgroundUI.SetActive(true);

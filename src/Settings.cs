@@ -375,10 +375,11 @@ public class Settings : MonoBehaviour
             confirmControlTypeButton.GetComponent<RectTransform>().localScale = Vector3.zero;
             confirmControlTypeButton.SetActive(true);
             chooseControlModeText.SetActive(true);
-            // NONE makes the later ActivateSection call lay the cards out evenly without focusing
-            // any.
+            // NONE lays the cards out evenly without focusing any. ActivateSection skips the
+            // controls section when it is already open, so the layout is applied here as well.
             Settings.controlType = Settings.ControlType.NONE;
             ActivateSection(controlsSection);
+            ActivateControlsAnimation();
         }
         else
         {

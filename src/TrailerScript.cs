@@ -44,6 +44,15 @@ public class TrailerScript : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Brings a main star in (switches it on) after its delay; Start switches it off.
+    /// </summary>
+    private IEnumerator ShowMainStar (StarParameter mainStar)
+    {
+        yield return new WaitForSeconds(mainStar.delay);
+        mainStar.star.gameObject.SetActive(true);
+    }
+
     private void CreateStars ()
     {
         for (int i = 0; i < starsCount; i++)
@@ -73,6 +82,11 @@ public class TrailerScript : MonoBehaviour
         audio = GetComponent<AudioSource>();
         CreateStars();
         StartCoroutine(LinesAnimation());
+        foreach (StarParameter mainStar in mainStars)
+        {
+            mainStar.star.gameObject.SetActive(false);
+            StartCoroutine(ShowMainStar(mainStar));
+        }
     }
 
     private void Update ()
