@@ -34,7 +34,8 @@ public class PreviewTests
     /// <summary>Taps the spiral's selected level (the button standing on spiral position 0) and lets it open.</summary>
     static void OpenSelectedLevel()
     {
-        Spiral.Instance.transform.Find("0").GetComponent<Button>().onClick.Invoke();
+        var selected = Spiral.Instance.transform.Cast<Transform>().OrderBy(button => Math.Abs(float.Parse(button.name))).First();
+        selected.GetComponent<Button>().onClick.Invoke();
         Host.Run(1f);
     }
 
@@ -209,8 +210,8 @@ public class PreviewTests
         Host.Run(1.1f);
         Assert.Equal(0, SwitcherX);
 
-        // At the whole view a tap hides the UI and the next shows it, also after the level's full
-        // view was closed and opened again.
+        // At the whole view a tap hides the UI and the next shows it; so too in the new scene and
+        // camera of a full view closed and opened again.
         Gesture("On_SimpleTap", 960, 540);
         Host.Run(1.1f);
         Assert.Equal(200, SwitcherX);

@@ -47,7 +47,7 @@ public class SpiralTests
         {
             DataManager.containedData.maxAvailableLevel = 5;
             DataManager.CollectSymbol(5, 0); DataManager.CollectSymbol(5, 1); DataManager.CollectSymbol(5, 2);
-            DataManager.CollectSymbol(7, 1);
+            DataManager.CollectSymbol(8, 1);
         });
         var info = LevelInfoAnimationController.Instance;
         // Level 6 has all its symbols: its finished animation instead of the count.
@@ -55,8 +55,9 @@ public class SpiralTests
         Assert.False(info.text.gameObject.activeSelf);
         Assert.NotEmpty(Spiral.Instance.transform.parent.Find("SpiralRenderer/FirstLine").GetComponent<UnityEngine.UI.Extensions.UILineRenderer>().Points);
 
-        // The finger turns 50 degrees anticlockwise (one button) in 25 frames and lets go: the
-        // spiral runs on by inertia and snaps onto level 8, clicking at levels 7 and 8.
+        // A button is 1/18 of the scroll, 27.8 degrees round the control circle. The finger turns
+        // 50 degrees anticlockwise in 25 frames and lets go: the spiral runs on by inertia and snaps
+        // onto level 9, clicking at levels 7, 8 and 9.
         int clicks = 0;
         TouchFrame(OnCircle(0), TouchPhase.Began);
         for (int i = 1; i <= 25; i++)
@@ -64,16 +65,16 @@ public class SpiralTests
             TouchFrame(OnCircle(2 * i), TouchPhase.Moved);
             if (Effect("spiral") != null && Effect("spiral").isPlaying) { clicks++; Effect("spiral").Stop(); }
         }
-        Assert.Equal(6, Spiral.Instance.GetSelectedLevelIndex());
+        Assert.Equal(7, Spiral.Instance.GetSelectedLevelIndex());
         TouchFrame(OnCircle(50), TouchPhase.Ended);
         for (int i = 0; i < 90; i++)
         {
             Host.Frame();
             if (Effect("spiral").isPlaying) { clicks++; Effect("spiral").Stop(); }
         }
-        Assert.Equal(7, Spiral.Instance.GetSelectedLevelIndex());
-        Assert.Equal(2, clicks);
-        Assert.Equal("0", LevelButton(7).name); // the button stands on spiral position 0
+        Assert.Equal(8, Spiral.Instance.GetSelectedLevelIndex());
+        Assert.Equal(3, clicks);
+        Assert.Equal(0, float.Parse(LevelButton(8).name), 4); // the button stands on spiral position 0
         Assert.True(info.text.gameObject.activeSelf);
         Assert.Equal("1/3", info.text.GetComponent<Text>().text);
         Assert.False(info.holder.GetChild(5).gameObject.activeSelf);
@@ -99,7 +100,6 @@ public class SpiralTests
         Assert.True(MobileMenu.Instance.mainMenuSection.activeSelf);
         Assert.False(MobileMenu.Instance.levelPreviewSection.gameObject.activeSelf);
         Assert.Null(Effect("button"));
-
     }
 
     [Fact]
@@ -134,7 +134,7 @@ public class SpiralTests
             Host.Frame(); // held still: no inertia left
         Host.SetMouse(OnCircle(-50), false);
         Host.Run(1.5f);
-        Assert.Equal(4, Spiral.Instance.GetSelectedLevelIndex());
+        Assert.Equal(3, Spiral.Instance.GetSelectedLevelIndex());
     }
 
     [Fact]
