@@ -73,8 +73,8 @@ public class InGameUI :  MonoBehaviour {
         pauseButtonImage.localScale = Vector3.zero;
     }
     public void RevealPauseButton(float duration) {
-        // Completing a pending hide first runs its callback now; otherwise it could fire later and
-        // disable the image this method is about to show.
+        // Completing a pending hide ends it without its callback, which could otherwise fire later
+        // and disable the image this method is about to show.
         hidePauseAnimation.Complete();
         tapAnimatorForPauseButton.Stop();
         tapAnimatorForPauseButton.JumpToFirstFrame();
@@ -201,8 +201,8 @@ public class InGameUI :  MonoBehaviour {
     }
     public void PauseTapAnimation() {
         if (tapHintAnimation != null) {
-            // Completing the pending sequence fires its callback at once, which calls Play on the
-            // animator; the Stop below then cancels that right away.
+            // Completing the pending sequence ends it without its callback, so it won't call Play
+            // on the animator later.
             tapHintAnimation.Complete();
         }
         tapAnimator.Stop();

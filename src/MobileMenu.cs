@@ -508,7 +508,7 @@ public class MobileMenu : MonoBehaviour
             return;
         }
 
-        Button[] buttons = restartConfirmationParent.GetComponentsInChildren<Button>();
+        Button[] buttons = restartConfirmationParent.transform.GetComponentsInChildren<Button>(true);
         foreach (var btn in buttons) {
             btn.enabled = true;
         }

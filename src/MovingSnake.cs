@@ -25,7 +25,7 @@ public class MovingSnake : MonoBehaviour
     public float waveSpeed = 2.5f;
 
     private Collider2D[] jaws;
-    private bool isActiveJaws;
+    private bool isActiveJaws = true;
 
     void Awake()
     {

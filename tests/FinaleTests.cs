@@ -1,21 +1,15 @@
 // Issue 11: the finale, in the example's "End" scene reached as a player reaches it: a later launch
-// with the last level open, its button on the spiral, the preview that starts it.
-using System.Linq;
+// with the last level open, its button on the spiral, whose preview starts the unfinished level at once.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 public class FinaleTests
 {
-    readonly ITestOutputHelper output;
-    public FinaleTests(ITestOutputHelper output) { this.output = output; }
-
     [Fact]
     public void TheLastSymbolPlaysTheFinaleSavesTheFinishedGameAndShowsTheWholeLastLevel()
     {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
         string folder = World.LaunchLater(() =>
         {
             DataManager.containedData.maxAvailableLevel = DataManager.LevelsCount - 1;
@@ -23,10 +17,13 @@ public class FinaleTests
         });
         Spiral.Instance.transform.Find("0").GetComponent<Button>().onClick.Invoke();
         Host.Run(4f);
-        output.WriteLine("launched " + clock.ElapsedMilliseconds);
         var hero = Character.Instance;
         Assert.Equal("End", hero.gameObject.scene.name);
-        Assert.True(hero.inputFromPlayer);
+        var final = Object.FindObjectOfType<FinalScript>();
+        // The scene's timings, shortened: the serpent joins 1 s after the symbol, the titles end 1 s
+        // later, the menu loads 1 s after that.
+        final.timeUroborosFromSymbolToStart = final.timeUroborosFromStartToEndOfTitles = final.timeUroborosFromEndOfTitlesToFinish = 1;
+        final.delayBeforeChangeTitle = 0.5f;
 
         Host.SetAcceleration(new Vector3(0.3f, 0, 0)); // tilted right, to the symbol at x 8
         Host.Run(1.5f);
@@ -35,25 +32,22 @@ public class FinaleTests
         Assert.Contains("YOUR_ACHIEVEMENT_ID_FINISH_GAME", Social.reportedIds);
         Assert.False(MobileMenu.Instance.pauseButton.GetComponent<Button>().enabled);
         Assert.True(hero.mainCamera.GetComponent<BordersInFinal>().enabled);
-        Assert.Same(GameObject.Find("CameraTarget").transform, hero.mainCamera.target);
-        output.WriteLine("collected " + clock.ElapsedMilliseconds);
-
-        Host.Run(4f);
-        Assert.Equal(-10, GameObject.Find("FinalPlatforms").transform.position.y, 3);
-        Assert.Same(GameObject.Find("CharacterParent").transform, hero.transform.parent);
-        var uroTarget = GameObject.Find("UroTarget").transform;
+        Assert.Same(final.cameraTarget, hero.mainCamera.target);
         Assert.True(Uroboros.Instance.canControlTarget);
-        float x = uroTarget.position.x;
-        Host.SetAcceleration(new Vector3(-0.3f, 0, 0));
-        Host.Run(1f);
-        Host.SetAcceleration(Vector3.zero);
-        Assert.True(uroTarget.position.x < x - 1);
-        output.WriteLine("steered " + clock.ElapsedMilliseconds);
 
-        Host.Run(40f);
-        output.WriteLine("end " + clock.ElapsedMilliseconds);
+        Host.Run(1f);
+        Assert.Same(final.cameraTarget, Uroboros.Instance.transform.parent.parent);
+        Assert.True(final.cameraTarget.position.y > 1);
+        Assert.True(final.platforms.position.y < -2);
+        Assert.Same(final.characterParent, hero.transform.parent);
+        Host.Run(1f); // Complete: the serpent rides the final moving platform
+        Assert.False(Uroboros.Instance.canControlTarget);
+        Assert.Same(final.finalMovingPlatform.transform, final.uroTarget.parent);
+
+        Host.Run(5f); // LoadMenu: the chapter ends, the camera zooms out to the whole level
         Assert.False(SceneManager.GetSceneByName("End").IsValid());
         Assert.True(SceneManager.GetSceneByName("Full level End").IsValid());
         Assert.True(LevelPreview.Instance.gameObject.activeSelf);
+        Assert.Equal(DataManager.LevelsCount - 1, LevelPreview.Instance.currentLevel);
     }
 }

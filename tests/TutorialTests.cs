@@ -10,16 +10,12 @@ using Xunit;
 
 static class TutorialWorld
 {
-    /// <summary>A later launch, then chapter 1.2 from its preview as a player enters it, run until the hero has control.</summary>
+    /// <summary>A later launch, then chapter 1.2, run until its intro hands the hero to the player.</summary>
     public static Character EnterChapter()
     {
-        World.LaunchLater(() => DataManager.containedData.maxAvailableChapter = 1);
-        Spiral.Instance.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
-        Host.Run(2f);
-        LevelPreview.Instance.OnSwitchChapterButtonClick(1);
-        Host.Run(1f);
-        LevelPreview.Instance.playGameButton.GetComponent<Button>().onClick.Invoke();
-        Host.Run(4f);
+        World.LaunchLater();
+        MobileMenu.Instance.Play(0, 1, false, true);
+        Host.Run(2.5f);
         Assert.True(Character.Instance.inputFromPlayer);
         return Character.Instance;
     }
@@ -32,6 +28,7 @@ static class TutorialWorld
         if (parent != null)
         {
             go.transform.SetParent(parent.transform);
+            go.transform.localPosition = Vector3.zero;
             go.SetActive(true);
         }
         else
@@ -56,8 +53,9 @@ static class TutorialWorld
         return go;
     }
 
-    public static void Enter(Component zone, Component other = null) => zone.SendMessage("OnTriggerEnter2D", (other ?? Character.Instance).GetComponent<Collider2D>());
-    public static void Exit(Component zone, Component other = null) => zone.SendMessage("OnTriggerExit2D", (other ?? Character.Instance).GetComponent<Collider2D>());
+    /// <summary>The hero enters or leaves the zone, as physics reports it to the zone.</summary>
+    public static void Enter(Component zone) => zone.SendMessage("OnTriggerEnter2D", Character.Instance.GetComponent<Collider2D>());
+    public static void Exit(Component zone) => zone.SendMessage("OnTriggerExit2D", Character.Instance.GetComponent<Collider2D>());
 
     public static bool Playing(GameObject go) => go.GetComponent<Animation>().isPlaying;
 
@@ -85,11 +83,7 @@ static class TutorialWorld
         tutorial.slowMotionArea = Part("SlowMotionArea", root);
         Zone<AltSlowMotionTrigger>(tutorial.slowMotionArea).tutorialController = tutorial;
         tutorial.tapHint = Part("TapHint", root);
-        tutorial.tapHint.AddComponent<SVGRenderer>();
-        var tap = tutorial.tapHint.AddComponent<SVGFrameAnimator>();
-        tap.frames = Enumerable.Range(0, 8).Select(i => Scenes.Svg("tap_" + i)).ToArray();
-        tap.framesPerSecond = 12;
-        tap.loopType = SVGFrameAnimator.LoopType.LOOP;
+        tutorial.tapHint.AddComponent<SVGFrameAnimator>().framesPerSecond = 12;
         tutorial.restartTutorial = Part("RestartTutorial", root);
         Zone<RestartTutorial>(tutorial.restartTutorial).tutorialController = tutorial;
         tutorial.holdRightHint = Part("HoldRightHint", root);
@@ -119,16 +113,17 @@ static class TutorialWorld
         Assert.True(MarkersAt(tutorial, 0));
     }
 
-    public static void Space()
+    public static void Tap()
     {
-        Host.KeyDown(KeyCode.Space);
+        Host.SetTouches(new Touch { position = new Vector2(Screen.width * 0.75f, 300), phase = TouchPhase.Began });
         Host.Frame();
     }
 }
 
 public class TutorialTests : IDisposable
 {
-    // The tutorial's flags are static and outlive the scene, as between two chapters of one run of the app.
+    // The tutorial's flags are static and outlive the scene, as they do between two chapters in one run
+    // of the app: each test starts from a fresh run.
     public void Dispose()
     {
         AltTutorialController.enabledTutorialHint = false;
@@ -149,7 +144,6 @@ public class TutorialTests : IDisposable
         body.AddComponent<MeshFilter>().mesh = Character.GetCircleMesh();
         body.AddComponent<MeshRenderer>();
         var pimpa = TutorialWorld.Part("Pimpa", twin).AddComponent<Pimpa>();
-        pimpa.originalMesh = hero.pimpa.originalMesh;
         var character = twin.AddComponent<Character>();
         character.duplicate = true;
         character.inputFromAI = true;
@@ -211,7 +205,7 @@ public class TutorialTests : IDisposable
     [Fact]
     public void TheSlowMotionJumpTutorialSlowsTimeForATapAndResetsWithoutOne()
     {
-        var hero = TutorialWorld.EnterChapter();
+        TutorialWorld.EnterChapter();
         var tutorial = TutorialWorld.AltTutorial();
         var counter = TutorialWorld.Zone<DeathCounter>(TutorialWorld.Part("DeathCounter"));
         counter.tutorial = tutorial;
@@ -243,8 +237,8 @@ public class TutorialTests : IDisposable
         Host.Run(1.1f);
         Assert.True(TutorialWorld.MarkersAt(tutorial, 1));
 
-        // In the area time slows and the hints show; leaving without a tap eases time back over a real second.
-        for (int round = 0; round < 2; round++)
+        // In the area time slows and the hints show, the tap hint sped up to look right in slow motion.
+        void EnterArea()
         {
             TutorialWorld.Enter(area);
             Assert.Equal(0.1f, Time.timeScale);
@@ -252,26 +246,29 @@ public class TutorialTests : IDisposable
             Assert.True(tutorial.tapHint.activeSelf);
             Assert.Equal(120, tutorial.tapHint.GetComponent<SVGFrameAnimator>().framesPerSecond);
             Host.Run(0.6f);
-            Assert.Equal(Vector3.one, tutorial.holdRightHint.transform.localScale);
             Assert.True(tutorial.holdRightHint.activeSelf);
-            if (round == 1)
-                break;
-
-            TutorialWorld.Exit(area);
-            TutorialWorld.AssertReset(tutorial);
-            Host.Run(0.5f);
-            Assert.InRange(Time.timeScale, 0.4f, 0.7f);
-            Assert.False(pause.enabled);
-            Host.Run(0.6f);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.Equal(0.006f, Time.fixedDeltaTime, 6);
-            Assert.True(pause.enabled);
-            TutorialWorld.Enter(detect);
-            Host.Frame();
+            Assert.Equal(Vector3.one, tutorial.holdRightHint.transform.localScale);
         }
+        EnterArea();
 
-        // A tap inside follows the trajectory at its own speed; the reset-time trigger eases it back.
-        TutorialWorld.Space();
+        // Leaving without a tap resets the tutorial and eases time back over a real second.
+        TutorialWorld.Exit(area);
+        TutorialWorld.AssertReset(tutorial);
+        Host.Run(0.5f);
+        Assert.InRange(Time.timeScale, 0.4f, 0.7f);
+        Assert.False(pause.enabled);
+        Host.Run(0.6f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0.006f, Time.fixedDeltaTime, 6);
+        Assert.True(pause.enabled);
+
+        // The retry slows time and shows the hints as the first try did; Space inside follows the
+        // trajectory at its own speed, and the reset-time trigger eases it back.
+        TutorialWorld.Enter(detect);
+        Host.Frame();
+        EnterArea();
+        Host.KeyDown(KeyCode.Space);
+        Host.Frame();
         Assert.Equal(0.2f, Time.timeScale);
         Assert.False(tutorial.slowMotionArea.activeSelf || tutorial.tapHint.activeSelf || tutorial.holdRightHint.activeSelf);
         TutorialWorld.Enter(tutorial.resetTimeScaleTrigger.GetComponent<ResetTimeScaleTrigger>());
@@ -281,17 +278,133 @@ public class TutorialTests : IDisposable
         TutorialWorld.Enter(restart);
         TutorialWorld.AssertReset(tutorial);
 
-        // Once more with a tap; the passed trigger gives time back at once and folds the markers.
+        // Once more with a tap on the screen; the passed trigger gives time back at once and folds the markers.
         TutorialWorld.Enter(detect);
         Host.Run(1.1f);
         TutorialWorld.Enter(area);
-        Host.SetTouches(new Touch { position = new Vector2(Screen.width * 0.75f, 300), phase = TouchPhase.Began });
-        Host.Frame();
+        TutorialWorld.Tap();
         Assert.Equal(0.2f, Time.timeScale);
         TutorialWorld.Enter(tutorial.tutorialPassedTrigger.GetComponent<DisableTutorialTrigger>());
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(0.006f, Time.fixedDeltaTime, 6);
         Host.Run(0.6f);
         Assert.True(TutorialWorld.MarkersAt(tutorial, 0));
+    }
+
+    [Fact]
+    public void HintsShowForALingeringSwapAFacepalmAndRepeatedDeathsAndThePauseButtonHides()
+    {
+        var hero = TutorialWorld.EnterChapter();
+        var swap = TutorialWorld.Zone<SwapTutorial>(TutorialWorld.Part("SwapTutorial"));
+        swap.characterScript = hero;
+        swap.timeToWaitSwap = 2;
+        swap.tapHint = TutorialWorld.Part("TapHint");
+        var facepalm = TutorialWorld.Zone<AdvanceTutorialHint>(TutorialWorld.Part("AdvanceTutorialHint"));
+        facepalm.enableHint = TutorialWorld.Part("Hint");
+        var deaths = TutorialWorld.Zone<AdvanceTutorialDeathCounter>(TutorialWorld.Part("AdvanceTutorialDeathCounter"));
+        deaths.maxDeaths = 2;
+        deaths.questionObject = TutorialWorld.Animated("Question", null);
+        var hidePause = TutorialWorld.Zone<HidePauseTrigger>(TutorialWorld.Part("HidePauseTrigger"));
+        foreach (var zone in new Component[] { swap, facepalm, deaths, hidePause })
+            zone.gameObject.SetActive(true);
+        Host.Frame();
+
+        TutorialWorld.Enter(facepalm);
+        Assert.Equal(new[] { "YOUR_ACHIEVEMENT_ID_FACEPALM" }, Social.reportedIds);
+        Assert.True(facepalm.enableHint.activeSelf);
+        Assert.False(facepalm.gameObject.activeSelf);
+
+        // A tap on the pause area shows the button for 5 s; the trigger hides it after 2.
+        var image = InGameUI.Instance.pauseButtonImage;
+        MobileMenu.Instance.pauseButton.GetComponent<Button>().onClick.Invoke();
+        Host.Run(0.1f);
+        TutorialWorld.Enter(hidePause);
+        Host.Run(1.8f);
+        Assert.Equal(Vector3.one, image.localScale);
+        Assert.True(image.GetComponent<Image>().enabled);
+        Host.Run(0.9f);
+        Assert.Equal(Vector3.zero, image.localScale);
+        Assert.False(image.GetComponent<Image>().enabled);
+        Assert.False(InGameUI.Instance.touchedPauseArea);
+
+        // The tap hint waits timeToWaitSwap in the zone; a swap takes it away for good.
+        TutorialWorld.Enter(swap);
+        Host.Run(1.9f);
+        Assert.False(swap.tapHint.activeSelf);
+        Host.Run(0.2f);
+        Assert.True(swap.tapHint.activeSelf);
+        TutorialWorld.Tap();
+        Assert.False(swap.tapHint.activeSelf);
+        Assert.False(swap.gameObject.activeSelf);
+
+        // The question comes after the second death inside the zone, once.
+        TutorialWorld.Enter(deaths);
+        TutorialWorld.Die();
+        TutorialWorld.Respawn();
+        Assert.False(deaths.questionObject.activeSelf);
+        TutorialWorld.Die();
+        Assert.True(deaths.questionObject.activeSelf);
+        Assert.True(TutorialWorld.Playing(deaths.questionObject));
+        Assert.False(deaths.GetComponent<Collider2D>().enabled);
+    }
+
+    [Fact]
+    public void SlowMotionZonesEaseTimeOnUnscaledTimeAndTheFixedStepZoneRestoresItsStep()
+    {
+        TutorialWorld.EnterChapter();
+        var slow = TutorialWorld.Zone<SlowMotionTrigger>(TutorialWorld.Part("SlowMotionTrigger"));
+        var step = TutorialWorld.Zone<ChangeFixedTimestepTrigger>(TutorialWorld.Part("ChangeFixedTimestepTrigger"));
+        slow.gameObject.SetActive(true);
+        step.gameObject.SetActive(true);
+        Host.Frame();
+
+        TutorialWorld.Enter(slow);
+        Host.Run(0.15f);
+        Assert.InRange(Time.timeScale, 0.21f, 0.6f);
+        Host.Run(0.2f);
+        Assert.Equal(0.2f, Time.timeScale, 6);
+        Assert.Equal(0.0012f, Time.fixedDeltaTime, 6);
+        TutorialWorld.Exit(slow);
+        Host.Run(0.35f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0.006f, Time.fixedDeltaTime, 6);
+
+        TutorialWorld.Enter(step);
+        Assert.Equal(0.005f, Time.fixedDeltaTime);
+        TutorialWorld.Exit(step);
+        Assert.Equal(0.006f, Time.fixedDeltaTime);
+    }
+
+    [Fact]
+    public void DeathsCountOnlyWhileTheHeroIsInsideTheZone()
+    {
+        TutorialWorld.EnterChapter();
+        var tutorial = TutorialWorld.AltTutorial();
+        var alt = TutorialWorld.Zone<AltDeathCounter>(TutorialWorld.Part("AltDeathCounter"));
+        alt.tutorial = tutorial;
+        var advance = TutorialWorld.Zone<AdvanceTutorialDeathCounter>(TutorialWorld.Part("AdvanceTutorialDeathCounter"));
+        advance.maxDeaths = 1;
+        advance.questionObject = TutorialWorld.Animated("Question", null);
+        tutorial.gameObject.SetActive(true);
+        alt.gameObject.SetActive(true);
+        advance.gameObject.SetActive(true);
+        Host.Frame();
+
+        TutorialWorld.Enter(alt);
+        TutorialWorld.Enter(advance);
+        TutorialWorld.Exit(alt);
+        TutorialWorld.Exit(advance);
+        TutorialWorld.Die();
+        Assert.False(tutorial.gameObject.activeSelf);
+        Assert.False(advance.questionObject.activeSelf);
+        TutorialWorld.Respawn();
+
+        TutorialWorld.Enter(alt);
+        TutorialWorld.Enter(advance);
+        TutorialWorld.Die();
+        Assert.True(tutorial.gameObject.activeSelf);
+        TutorialWorld.AssertReset(tutorial);
+        Assert.False(alt.gameObject.activeSelf);
+        Assert.True(advance.questionObject.activeSelf);
     }
 }

@@ -23,11 +23,12 @@ namespace DG.Tweening
             DOTween.Kill(t);
         }
 
-        // Jumps to the end (callbacks on the way fire), then OnComplete and auto-kill. No effect on infinite loops.
+        // Jumps to the end (a Sequence's callbacks on the way don't fire, as DOTween's Complete() without
+        // withCallbacks), then OnComplete and auto-kill. No effect on infinite loops.
         public static void Complete(this Tween t)
         {
             if (t == null || !t.active || t.loops == -1) return;
-            t.MoveTo(t.Full, true);
+            t.MoveTo(t.Full, false);
             if (t.active) DOTween.Finish(t);
         }
 

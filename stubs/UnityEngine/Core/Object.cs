@@ -49,7 +49,14 @@ namespace UnityEngine
             => Cloner.Clone(original, position, rotation);
 
         public static Object FindObjectOfType(Type type) => PlayerLoop.FindAll(type, false).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => PlayerLoop.FindAll(type, false).ToArray();
+        // The array is of the type asked for, as Unity's (so "as Platform[]" works).
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = PlayerLoop.FindAll(type, false).ToArray();
+            var array = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, array, found.Length);
+            return array;
+        }
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => PlayerLoop.FindAll(typeof(T), false).Cast<T>().ToArray();
     }
