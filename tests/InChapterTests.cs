@@ -26,9 +26,7 @@ public static class InChapter
     public static Character EnterFromPreview(Action edit)
     {
         Launch(edit);
-        Spiral.Instance.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
-        Host.Run(2f);
-        LevelPreview.Instance.playGameButton.GetComponent<Button>().onClick.Invoke();
+        World.PlayFromPreview();
         return InControl();
     }
 

@@ -20,11 +20,9 @@ public class LevelObjectsTests
     static Character EnterChapter(bool contacts = false)
     {
         World.LaunchLater();
-        MobileMenu.Instance.Play(0, 1, false, true);
-        Host.Run(3f);
-        Assert.True(Character.Instance.inputFromPlayer);
+        var hero = World.PlayChapter(0, 1, 3f);
         if (!contacts) GameObject.Find("Contacts").SetActive(false);
-        return Character.Instance;
+        return hero;
     }
 
     /// <summary>Puts the hero at a point with its body paused, so it stays there while messages go by hand.</summary>

@@ -11,29 +11,19 @@ public class PlayChapterTests
 
     static void Click(GameObject button)
     {
-        button.GetComponent<Button>().onClick.Invoke();
+        World.Click(button);
     }
 
     static void Click(GameObject parent, string path)
     {
-        Click(parent.transform.Find(path).gameObject);
-    }
-
-    /// <summary>From the main menu: taps the spiral's selected level, then Play in its preview.</summary>
-    static void PlayFromThePreview()
-    {
-        Spiral.Instance.transform.Find("0").GetComponent<Button>().onClick.Invoke();
-        Host.Run(1f);
-        Click(LevelPreview.Instance.playGameButton);
+        World.Click(parent.transform.Find(path).gameObject);
     }
 
     /// <summary>A later launch, then "Chapter 2.1" entered through MobileMenu.Play and played until its intro is over.</summary>
     static string InChapter()
     {
         string folder = World.LaunchLater();
-        Menu.Play(1, 0, false, true);
-        Host.Run(2.5f);
-        Assert.True(Character.Instance.inputFromPlayer);
+        World.PlayChapter(1, 0, 2.5f);
         return folder;
     }
 
@@ -54,7 +44,7 @@ public class PlayChapterTests
         });
         int loaded = 0;
         Menu.onChapterLoaded += () => loaded++;
-        PlayFromThePreview();
+        World.PlayFromPreview();
         Host.Run(0.5f);
         Assert.Equal(1, loaded);
         Assert.True(SceneManager.GetSceneByName("Chapter 2.3").IsValid());
@@ -191,7 +181,7 @@ public class PlayChapterTests
     public void BackToTheMenuUnloadsTheChapterAndShowsTheSpiral()
     {
         World.LaunchLater(() => DataManager.containedData.maxAvailableLevel = 1);
-        PlayFromThePreview();
+        World.PlayFromPreview();
         Host.Run(4f);
         Assert.True(Character.Instance.inputFromPlayer);
 
@@ -209,7 +199,7 @@ public class PlayChapterTests
         Assert.Equal("music_main_menu", SoundManager.Instance.CurrentTrack);
         Assert.Equal(1, Spiral.Instance.GetSelectedLevelIndex());
 
-        Spiral.Instance.transform.Find("0").GetComponent<Button>().onClick.Invoke();
+        World.Click(Spiral.Instance.transform.Find("0").gameObject);
         Host.Run(1f);
         Assert.Equal(Vector3.one, LevelPreview.Instance.windowController.circlePreview.localScale);
     }
@@ -218,7 +208,7 @@ public class PlayChapterTests
     public void TheLastLevelLoadsTheEndSceneWithItsMusic()
     {
         string folder = World.LaunchLater(() => DataManager.containedData.maxAvailableLevel = DataManager.LevelsCount - 1);
-        Spiral.Instance.transform.Find("0").GetComponent<Button>().onClick.Invoke(); // an unfinished last level starts at once
+        World.Click(Spiral.Instance.transform.Find("0").gameObject); // an unfinished last level starts at once
         Host.Run(2.5f);
         Assert.Equal("End", Menu.currentSceneName);
         Assert.True(SceneManager.GetSceneByName("End").IsValid());

@@ -5,11 +5,6 @@ using Xunit;
 
 public class SettingsTests
 {
-    static void Click(GameObject button)
-    {
-        button.GetComponent<Button>().onClick.Invoke();
-    }
-
     static float[] CardsX(Settings settings)
     {
         return settings.controlTypes.Select(c => c.anchoredPosition.x).ToArray();
@@ -39,7 +34,7 @@ public class SettingsTests
 
         // The touch-stick card grows and loops its demo: the stick sweeps, the tap hint plays through,
         // and in the second round the stick sweeps again.
-        Click(settings.controlTypes[2].gameObject);
+        World.Click(settings.controlTypes[2].gameObject);
         Assert.Equal(2, DataManager.containedData.controls);
         Assert.Equal(Settings.ControlType.TOUCH_STICK, Settings.controlType);
         Host.Run(4f);
@@ -50,7 +45,7 @@ public class SettingsTests
         Assert.True(settings.joystick.anchoredPosition.x < -60f);
         Assert.Equal(Vector3.one, settings.confirmControlTypeButton.transform.localScale);
 
-        Click(settings.confirmControlTypeButton);
+        World.Click(settings.confirmControlTypeButton);
         Host.Frame();
         Assert.False(MobileMenu.Instance.isShowingSelectControlScreen);
         Assert.True(settings.buttonsPanel.activeSelf);
@@ -78,7 +73,7 @@ public class SettingsTests
         });
         var menu = MobileMenu.Instance;
         var settings = menu.settingsSection.GetComponent<Settings>();
-        Click(menu.mainMenuSection.transform.Find("SettingsButton").gameObject);
+        World.Click(menu.mainMenuSection.transform.Find("SettingsButton").gameObject);
         Host.Frame();
 
         Assert.False(menu.mainMenuSection.activeSelf);
@@ -90,25 +85,25 @@ public class SettingsTests
         Assert.Equal(new[] { -400f, 60f, 440f }, CardsX(settings));
         Assert.Equal(new[] { 1.85f, 1f, 1f }, CardsScale(settings));
 
-        Click(settings.buttons[2]);
+        World.Click(settings.buttons[2]);
         Assert.Equal(new[] { false, false, true, false }, settings.sections.Select(s => s.activeSelf));
         Assert.True(settings.buttons[2].transform.GetChild(1).gameObject.activeSelf);
         Assert.False(settings.buttons[0].transform.GetChild(1).gameObject.activeSelf);
 
         // Back on the controls tab the buttons card's demo plays again (leaving it ended the demo).
-        Click(settings.buttons[0]);
+        World.Click(settings.buttons[0]);
         Assert.Equal(new[] { true, false, false, false }, settings.sections.Select(s => s.activeSelf));
         Assert.Equal(25f, settings.controlButtons[1].sizeDelta.x);
         Host.Run(0.8f);
         Assert.True(settings.controlButtons[1].sizeDelta.x > 25f);
 
-        Click(settings.controlTypes[1].gameObject);
+        World.Click(settings.controlTypes[1].gameObject);
         Host.Run(0.7f);
         Assert.Equal(new[] { 1f, 1.85f, 1f }, CardsScale(settings));
         settings.Save();
         Assert.Contains("<Controls>1</Controls>", World.SaveFile(folder));
 
-        Click(settings.backButton);
+        World.Click(settings.backButton);
         Host.Frame();
         Assert.True(menu.mainMenuSection.activeSelf);
         Assert.False(menu.settingsSection.activeSelf);

@@ -15,9 +15,7 @@ public static class ToolsWorld
     /// <summary>From the main menu on level 1: taps its button on the spiral, then Play in its preview.</summary>
     public static void EnterChapter()
     {
-        Spiral.Instance.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
-        Host.Run(2f);
-        LevelPreview.Instance.playGameButton.GetComponent<Button>().onClick.Invoke();
+        World.PlayFromPreview();
         Host.Run(4f);
         Assert.NotNull(Character.Instance);
     }

@@ -14,10 +14,7 @@ static class TutorialWorld
     public static Character EnterChapter()
     {
         World.LaunchLater();
-        MobileMenu.Instance.Play(0, 1, false, true);
-        Host.Run(2.5f);
-        Assert.True(Character.Instance.inputFromPlayer);
-        return Character.Instance;
+        return World.PlayChapter(0, 1, 2.5f);
     }
 
     /// <summary>A new object, inactive until the scene part is built, at a spot away from the hero.</summary>

@@ -6,6 +6,7 @@ using System.Reflection;
 using GooglePlayGames;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,6 +53,28 @@ public static class World
         Scenes.Launch();
         Host.Run(seconds);
         return folder;
+    }
+
+    /// <summary>After a launch: the chapter played from the menu, run until its intro hands the hero to the player.</summary>
+    public static Character PlayChapter(int level, int chapter, float seconds)
+    {
+        MobileMenu.Instance.Play(level, chapter, false, true);
+        Host.Run(seconds);
+        Assert.True(Character.Instance.inputFromPlayer);
+        return Character.Instance;
+    }
+
+    /// <summary>From the main menu: taps the spiral's selected level, then Play in its preview.</summary>
+    public static void PlayFromPreview()
+    {
+        Click(Spiral.Instance.transform.Find("0").gameObject);
+        Host.Run(2f);
+        Click(LevelPreview.Instance.playGameButton);
+    }
+
+    public static void Click(GameObject button)
+    {
+        button.GetComponent<Button>().onClick.Invoke();
     }
 
     public static string SaveFile(string folder)
