@@ -17,8 +17,7 @@ public class GameCenterTab : MonoBehaviour
 	}
 
     /// <summary>
-    /// Refreshed only in Start; a later sign-in does not change the tab unless this is called
-    /// again.
+    /// Refreshed in Start and after a sign-in through ShowGameCenter.
     /// </summary>
     public void UpdateTab()
     {
@@ -48,6 +47,7 @@ public class GameCenterTab : MonoBehaviour
             Social.localUser.Authenticate((bool success) => {
                 if (success)
                 {
+                    UpdateTab();
                     Social.ShowAchievementsUI();
                 }
             });

@@ -49,6 +49,7 @@ public class TwinkleLight : MonoBehaviour
             lastTwink.character = null;
             lastTwink.CancelInvoke();
             lastTwink.Start();
+            lastTwink = null;
         }
     }
 

@@ -45,6 +45,9 @@ public class AchievementTests
         tab.ShowGameCenter();
         Assert.True(Social.localUser.authenticated);
         Assert.Equal(1, Social.achievementsUIShown);
+        Assert.True(tab.authentificatedMessage.activeSelf);
+        Assert.True(tab.openGameCenterButton.activeSelf);
+        Assert.False(tab.notAuthentificatedMessage.activeSelf);
     }
 
     [Fact]

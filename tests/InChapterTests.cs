@@ -92,12 +92,6 @@ public static class InChapter
     }
 
     public static GameObject Find(string path) => GameObject.Find(path);
-
-    public static AudioSource Effect(string name)
-    {
-        var sources = (Dictionary<string, AudioSource>)typeof(SoundManager).GetField("effectSources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundManager.Instance);
-        return sources.TryGetValue(name, out var source) ? source : null;
-    }
 }
 
 public class InChapterTests
@@ -230,13 +224,15 @@ public class InChapterTests
         var dot0 = InChapter.Find("MorseCodeManager/Dot0");
         var dot1 = InChapter.Find("MorseCodeManager/Dot1");
         var symbol = InChapter.Find("Symbols/2");
+        World.GiveClip("dot_collected_0");
+        World.GiveClip("dot_collected_1");
 
         // Dot0 floats over Black_1: touched, it is drawn to the hero and its bit saved.
         InChapter.WalkTo(7);
         Assert.Equal(1, DataManager.GetDotsBitcode(0, 1));
         Assert.Contains("<Level_0 Chapter_0=\"0\" Chapter_1=\"1\"", InChapter.SaveFile);
         InChapter.RunUntil(() => !dot0.activeSelf, 1f);
-        Assert.True(InChapter.Effect("dot_collected_0").isPlaying);
+        Assert.True(World.Effect("dot_collected_0").isPlaying);
 
         // Dot1 and the symbol lie under Black_2's top: reached in the black world.
         Host.SetAxis("Horizontal", 1);
@@ -250,7 +246,7 @@ public class InChapterTests
         Assert.Contains("<Level_0 Chapter_0=\"False\" Chapter_1=\"True\"", InChapter.SaveFile);
         Assert.True(hero.rigidbody.isKinematic);
         InChapter.RunUntil(() => !dot1.activeSelf, 1f);
-        Assert.True(InChapter.Effect("dot_collected_1").isPlaying);
+        Assert.True(World.Effect("dot_collected_1").isPlaying);
 
         // The pop-up shows the symbol in its slot; the hero comes back after the animation.
         Host.Run(1.5f);

@@ -524,6 +524,10 @@ public class LevelObjectsTests
         Host.Run(1.1f);
         Assert.False(hero.InBlackWorld);
         Assert.False(Shown(shape));
+
+        // The light is forgotten after the first death, so the next one is counted too.
+        Touch(GameObject.Find("Death").transform, hero);
+        Assert.Equal(2, DataManager.containedData.deathCount);
     }
 
     [Fact]

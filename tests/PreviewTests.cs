@@ -63,12 +63,6 @@ public class PreviewTests
 
     static float SwitcherX => Preview.chapterSwitcherParent.anchoredPosition.x; // 0 shown, 200 hidden
 
-    static AudioSource Effect(string name)
-    {
-        var sources = (Dictionary<string, AudioSource>)typeof(SoundManager).GetField("effectSources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundManager.Instance);
-        return sources.TryGetValue(name, out var source) ? source : null;
-    }
-
     [Fact]
     public void TappingTheSelectedLevelOpensItsPreviewOnTheNewestChapter()
     {
@@ -78,9 +72,10 @@ public class PreviewTests
             DataManager.containedData.maxAvailableChapter = 1;
             DataManager.CollectSymbol(2, 1);
         }, (2, 1, 0b000101));
+        World.GiveClip("button");
         OpenSelectedLevel();
 
-        Assert.True(Effect("button").isPlaying);
+        Assert.True(World.Effect("button").isPlaying);
         Assert.False(MobileMenu.Instance.mainMenuSection.activeSelf);
         Assert.True(Preview.gameObject.activeSelf);
         Assert.Equal(2, Preview.currentLevel);

@@ -28,12 +28,6 @@ public class SpiralTests
         return Spiral.Instance.transform.GetChild(cycle * DataManager.LevelsCount + level).gameObject;
     }
 
-    static AudioSource Effect(string name)
-    {
-        var sources = (Dictionary<string, AudioSource>)typeof(SoundManager).GetField("effectSources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundManager.Instance);
-        return sources.TryGetValue(name, out var source) ? source : null;
-    }
-
     static bool ShowsLock(GameObject button)
     {
         var icon = button.transform.GetChild(0);
@@ -59,18 +53,19 @@ public class SpiralTests
         // 50 degrees anticlockwise in 25 frames and lets go: the spiral runs on by inertia and snaps
         // onto level 9, clicking at levels 7, 8 and 9.
         int clicks = 0;
+        World.GiveClip("spiral");
         TouchFrame(OnCircle(0), TouchPhase.Began);
         for (int i = 1; i <= 25; i++)
         {
             TouchFrame(OnCircle(2 * i), TouchPhase.Moved);
-            if (Effect("spiral") != null && Effect("spiral").isPlaying) { clicks++; Effect("spiral").Stop(); }
+            if (World.Effect("spiral").isPlaying) { clicks++; World.Effect("spiral").Stop(); }
         }
         Assert.Equal(7, Spiral.Instance.GetSelectedLevelIndex());
         TouchFrame(OnCircle(50), TouchPhase.Ended);
         for (int i = 0; i < 90; i++)
         {
             Host.Frame();
-            if (Effect("spiral").isPlaying) { clicks++; Effect("spiral").Stop(); }
+            if (World.Effect("spiral").isPlaying) { clicks++; World.Effect("spiral").Stop(); }
         }
         Assert.Equal(8, Spiral.Instance.GetSelectedLevelIndex());
         Assert.Equal(3, clicks);
@@ -99,7 +94,7 @@ public class SpiralTests
         Host.Run(1f);
         Assert.True(MobileMenu.Instance.mainMenuSection.activeSelf);
         Assert.False(MobileMenu.Instance.levelPreviewSection.gameObject.activeSelf);
-        Assert.Null(Effect("button"));
+        Assert.Null(World.Effect("button"));
     }
 
     [Fact]

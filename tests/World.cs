@@ -77,6 +77,23 @@ public static class World
         button.GetComponent<Button>().onClick.Invoke();
     }
 
+    static Dictionary<string, AudioSource> EffectSources =>
+        (Dictionary<string, AudioSource>)typeof(SoundManager).GetField("effectSources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SoundManager.Instance);
+
+    /// <summary>SoundManager's source for the effect, or null before the game first plays it.</summary>
+    public static AudioSource Effect(string name)
+    {
+        return EffectSources.TryGetValue(name, out var source) ? source : null;
+    }
+
+    /// <summary>Before the game first plays the effect: its source with a 10 s clip in place of the missing
+    /// art, so that isPlaying shows each play.</summary>
+    public static void GiveClip(string name)
+    {
+        var source = EffectSources[name] = SoundManager.Instance.gameObject.AddComponent<AudioSource>();
+        source.clip = new AudioClip { length = 10 };
+    }
+
     public static string SaveFile(string folder)
     {
         return File.ReadAllText(Path.Combine(folder, "Data", "data.xml"));

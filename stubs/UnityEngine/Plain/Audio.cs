@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine's AudioSource, AudioClip and AudioListener (plain: values kept, nothing heard).
+// Stand-in for UnityEngine's AudioSource, AudioClip and AudioListener (plain: nothing heard). A source plays
+// only with a clip, for the clip's length in real time (for ever when it loops), as Unity's does.
 namespace UnityEngine
 {
-    public class AudioClip : Object { }
+    public class AudioClip : Object { public float length; }
 
     public class AudioListener : Behaviour { }
 
@@ -10,9 +11,10 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool isPlaying { get; private set; }
+        float started = -1f;
+        public bool isPlaying => started >= 0f && clip != null && (loop || Time.unscaledTime < started + clip.length);
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { started = Time.unscaledTime; }
+        public void Stop() { started = -1f; }
     }
 }
