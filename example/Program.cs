@@ -1,10 +1,14 @@
 // The program's start: plays Unity's part for the game's scripts. Builds the menu scene (Scenes),
 // then reads commands from standard input until it ends (README.md, ../shared/DESIGN.md):
-//   wait S | send OBJECT METHOD [ARG] | key CODE | axis NAME VALUE | tilt X | touch X Y PHASE
-//   trigger OBJECT OTHER [exit] | gesture EVENT [X Y [TOUCHES [DISTANCE]]] | print OBJECT COMPONENT.MEMBER
+//   wait S | send OBJECT METHOD [ARG] | key CODE | axis NAME VALUE | tilt X | touch X Y PHASE [X2 Y2 PHASE2]
+//   mouse X Y down|hold|up | type OBJECT TEXT | trigger OBJECT OTHER [exit] | gesture EVENT [X Y [TOUCHES [DISTANCE]]]
+//   print OBJECT COMPONENT.MEMBER
 // Objects are GameObject.Find paths (an inactive one by its full path); a name with spaces goes in
-// double quotes. `send B onClick` clicks button B. `print - TYPE.MEMBER` prints a static member.
-// `key` and `touch` run the one frame they are for; `wait` runs frames, then says what the menu shows.
+// double quotes. `send B onClick` clicks button B, as Unity's event system would: only an enabled,
+// interactable button active in the hierarchy. `type` sets the text of such an input field to the rest
+// of the line. `print - TYPE.MEMBER` prints a static member (the game's own type first).
+// `key`, `touch` and `mouse` run the one frame they are for; `wait` runs frames, then says what is shown.
+// When the input ends, or the game quits, the behaviours get OnApplicationQuit.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -12,6 +16,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -21,16 +26,19 @@ public static class Program
     {
         Scenes.Launch();
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
         {
-            var args = Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
+            var args = Regex.Matches(line, Token).Select(m => m.Value.Trim('"')).ToArray();
             if (args.Length == 0 || args[0].StartsWith("#")) continue;
-            try { Run(args); }
+            try { Run(args, line); }
             catch (Exception e) { Console.WriteLine("Error: " + line.Trim() + ": " + (e is TargetInvocationException ? e.InnerException : e).Message); }
         }
+        Host.Quit();
     }
 
-    static void Run(string[] a)
+    const string Token = "\"[^\"]*\"|\\S+";
+
+    static void Run(string[] a, string line)
     {
         switch (a[0])
         {
@@ -40,9 +48,20 @@ public static class Program
             case "axis": Host.SetAxis(a[1], Number(a[2])); break;
             case "tilt": Host.SetAcceleration(new Vector3(Number(a[1]), 0, 0)); break;
             case "touch":
-                var phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), a[3], true);
-                Host.SetTouches(new Touch { position = new Vector2(Number(a[1]), Number(a[2])), phase = phase, deltaTime = 1f / 60 });
+                Host.SetTouches(Enumerable.Range(0, a.Length / 3).Select(i => new Touch
+                {
+                    fingerId = i, position = new Vector2(Number(a[3 * i + 1]), Number(a[3 * i + 2])),
+                    phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), a[3 * i + 3], true), deltaTime = 1f / 60,
+                }).ToArray());
                 Host.Frame();
+                break;
+            case "mouse":
+                Host.SetMouse(new Vector3(Number(a[1]), Number(a[2]), 0), a[3] != "up");
+                Host.Frame();
+                break;
+            case "type":
+                var field = Find(a[1]).GetComponent<InputField>();
+                if (Usable(field, "typed")) field.text = Regex.Replace(line, "^\\s*\\S+\\s+(" + Token + ")\\s?", "");
                 break;
             case "trigger":
                 string message = a.Length > 3 && a[3] == "exit" ? "OnTriggerExit2D" : "OnTriggerEnter2D";
@@ -108,10 +127,20 @@ public static class Program
             {
                 var value = member is FieldInfo f ? f.GetValue(component) : ((PropertyInfo)member).GetValue(component);
                 var invoke = value?.GetType().GetMethod("Invoke", Type.EmptyTypes);
-                if (invoke != null) { invoke.Invoke(value, null); return; }
+                if (invoke != null && (!(component is Selectable button) || Usable(button, "clicked"))) invoke.Invoke(value, null);
+                if (invoke != null) return;
             }
         }
         throw new ArgumentException("no public " + name + " on " + go.name);
+    }
+
+    /// <summary>Whether Unity's event system would reach the control; if not, says so in one line.</summary>
+    static bool Usable(Selectable control, string what)
+    {
+        if (control == null) throw new ArgumentException("no input field there");
+        string why = !control.gameObject.activeInHierarchy ? "inactive" : !control.enabled ? "disabled" : !control.interactable ? "not interactable" : null;
+        if (why != null) Console.WriteLine("Not " + what + ": " + control.name + " is " + why);
+        return why == null;
     }
 
     static object Argument(string arg, Type type)
@@ -138,7 +167,7 @@ public static class Program
         }
         else
         {
-            type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(asm => asm.GetTypes()).FirstOrDefault(t => t.Name == parts[0]);
+            type = new[] { typeof(Game).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()).SelectMany(asm => asm.GetTypes()).FirstOrDefault(t => t.Name == parts[0]);
             if (type == null) throw new ArgumentException("no type " + parts[0]);
         }
         foreach (var member in parts.Skip(1))

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Application, Screen, Resolution, Cursor and Debug: persistentDataPath from
 // GAME_DATA_PATH (real); screen size set by the host; Debug.Log/LogWarning/LogError print to standard output;
-// OpenURL/Quit/LoadLevel, Cursor and Debug.Draw* are plain.
+// Quit asks the host to end the player; OpenURL/LoadLevel, Cursor and Debug.Draw* are plain.
 using System;
 using System.IO;
 
@@ -30,7 +30,7 @@ namespace UnityEngine
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
         public static int loadedLevel => 0;
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
-        public static void Quit() => Debug.Log("Application.Quit");
+        public static void Quit() { Debug.Log("Application.Quit"); Host.QuitRequested = true; }
         public static void LoadLevel(int index) => Debug.Log("Application.LoadLevel: " + index);
     }
 

@@ -1,5 +1,5 @@
 // Host entry points (not Unity API): the example program and the tests play Unity's part through these —
-// register and load scenes, run frames of 1/60 s, set input and the screen size, reset between tests.
+// register and load scenes, run frames of 1/60 s, set input and the screen size, quit, reset between tests.
 using System;
 using UnityEngine.SceneManagement;
 
@@ -12,8 +12,13 @@ namespace UnityEngine
         public static void Frame() => PlayerLoop.Frame();
         public static void Run(float seconds)
         {
-            for (int i = (int)Math.Round(seconds * 60.0); i > 0; i--) PlayerLoop.Frame();
+            for (int i = (int)Math.Round(seconds * 60.0); i > 0 && !QuitRequested; i--) PlayerLoop.Frame();
         }
+
+        // Application.Quit was called: Unity ends the player after that frame.
+        public static bool QuitRequested { get; internal set; }
+        // The player quits: OnApplicationQuit to the behaviours of active objects.
+        public static void Quit() => PlayerLoop.Quit();
 
         public static void KeyDown(KeyCode key) => Input.pendingDown.Add(key);
         public static void SetAxis(string name, float value) => Input.axes[name] = value;
@@ -27,6 +32,7 @@ namespace UnityEngine
         public static void Reset()
         {
             PlayerLoop.Reset();
+            QuitRequested = false;
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();

@@ -357,6 +357,12 @@ namespace UnityEngine
             invokes.RemoveAll(i => i.owner.destroyed);
         }
 
+        internal static void Quit()
+        {
+            foreach (var mb in behaviours.ToArray())
+                if (mb.awoken && !mb.destroyed && mb.go.activeInHierarchy) Send(mb, "OnApplicationQuit");
+        }
+
         // Active objects (and their components) of the type, in creation order; all of them with includeInactive.
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
