@@ -87,8 +87,9 @@ public class ToolsTests
     public void FpsTextShowsTheAverageEveryHundredFrames()
     {
         World.LaunchLater();
-        var fps = MobileMenu.Instance.fps;
-        fps.gameObject.SetActive(true);
+        var fps = MobileMenu.Instance.fps; // shown in the example's debug mode
+        fps.text = "";
+        for (int i = 0; i < 100 && fps.text == ""; i++) Host.Frame();
         fps.text = "";
         for (int i = 0; i < 99; i++) Host.Frame();
         Assert.Equal("", fps.text);
