@@ -2,7 +2,6 @@
 // swap worlds, die and respawn, checkpoints, collect, finish, camera. The hero plays on the chapter's
 // Contacts, which sends the trigger and collision messages as physics would.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using SVGImporter;

@@ -1,6 +1,4 @@
 // Issue 5 a): browsing the spiral of levels in the example's menu scene.
-using System.Collections.Generic;
-using System.Reflection;
 using SVGImporter;
 using UnityEngine;
 using UnityEngine.UI;
