@@ -60,7 +60,7 @@ public static class Program
                 Host.Frame();
                 break;
             case "type":
-                var field = Find(a[1]).GetComponent<InputField>();
+                var field = Find(a[1]).GetComponent<InputField>() ?? throw new ArgumentException("no InputField on " + a[1]);
                 if (Usable(field, "typed")) field.text = Regex.Replace(line, "^\\s*\\S+\\s+(" + Token + ")\\s?", "");
                 break;
             case "trigger":
@@ -127,8 +127,11 @@ public static class Program
             {
                 var value = member is FieldInfo f ? f.GetValue(component) : ((PropertyInfo)member).GetValue(component);
                 var invoke = value?.GetType().GetMethod("Invoke", Type.EmptyTypes);
-                if (invoke != null && (!(component is Selectable button) || Usable(button, "clicked"))) invoke.Invoke(value, null);
-                if (invoke != null) return;
+                if (invoke != null)
+                {
+                    if (!(component is Selectable button) || Usable(button, "clicked")) invoke.Invoke(value, null);
+                    return;
+                }
             }
         }
         throw new ArgumentException("no public " + name + " on " + go.name);
@@ -137,7 +140,6 @@ public static class Program
     /// <summary>Whether Unity's event system would reach the control; if not, says so in one line.</summary>
     static bool Usable(Selectable control, string what)
     {
-        if (control == null) throw new ArgumentException("no input field there");
         string why = !control.gameObject.activeInHierarchy ? "inactive" : !control.enabled ? "disabled" : !control.interactable ? "not interactable" : null;
         if (why != null) Console.WriteLine("Not " + what + ": " + control.name + " is " + why);
         return why == null;
