@@ -1055,11 +1055,9 @@ public class Character : MonoBehaviour
                 {
                     mainCamera.collectedFinalSym = true;
                     StartCoroutine(mainCamera.BeginFinalZoom());
-                    MobileMenu.Instance.LoadFullLevel();
-                    // This null check comes after MobileMenu.Instance has already been used on the
-                    // line above.
                     if (MobileMenu.Instance)
                     {
+                        MobileMenu.Instance.LoadFullLevel();
                         MobileMenu.Instance.HideInGameUIElements(0.7f);
                     }
                 }
@@ -1072,8 +1070,8 @@ public class Character : MonoBehaviour
                     {
                         delay = .3f;
                         MobileMenu.Instance.HideInGameUIElements(delay);
+                        MobileMenu.Instance.levelPreviewSection.FinishChapterDelayed(delay);
                     }
-                    MobileMenu.Instance.levelPreviewSection.FinishChapterDelayed(delay);
                 }
                 
                 break;
@@ -2298,8 +2296,9 @@ public class Character : MonoBehaviour
             }
         }
 
-        // Debug key N jumps to the first unopened symbol, or else just above the final symbol.
-        if (Input.GetKeyDown(KeyCode.N))
+        // In debug mode, key N jumps to the first unopened symbol, or else just above the final
+        // symbol.
+        if (debugMode && Input.GetKeyDown(KeyCode.N))
         {
             var symbols = new List<GameObject>(GameObject.FindGameObjectsWithTag("Symbols"));
             var endGameSymbol = GameObject.FindGameObjectWithTag("EndGameSymbol");
@@ -2332,9 +2331,9 @@ public class Character : MonoBehaviour
             }
         }
 
-        // Debug key M jumps to the first remaining dot, preferring Dot_2, or else to the final
-        // symbol.
-        if (Input.GetKeyDown(KeyCode.M))
+        // In debug mode, key M jumps to the first remaining dot, preferring Dot_2, or else to the
+        // final symbol if there is one.
+        if (debugMode && Input.GetKeyDown(KeyCode.M))
         {
             GameObject[] firstDots = GameObject.FindGameObjectsWithTag("Dot_1");
             GameObject[] secondDots = GameObject.FindGameObjectsWithTag("Dot_2");
@@ -2355,7 +2354,11 @@ public class Character : MonoBehaviour
 
             if (!foundFirstDot && !foundSecondDot)
             {
-                transform.position = GameObject.FindGameObjectWithTag("FinalSymbol").transform.position;
+                var finalSymbol = GameObject.FindGameObjectWithTag("FinalSymbol");
+                if (finalSymbol != null)
+                {
+                    transform.position = finalSymbol.transform.position;
+                }
             }
         }
     }

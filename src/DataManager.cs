@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using UnityEngine;
@@ -244,10 +245,10 @@ public static class DataManager {
         if (xmlDocument != null)
         {
             containedData = new DataContainer();
-            // float.Parse uses the current culture, as does the ToString that wrote the value, so
-            // a file written under one decimal separator may not parse under another.
-            containedData.musicVolume = float.Parse(xmlDocument.FirstChild.SelectSingleNode("MusicVolume").InnerText);
-            containedData.effectsVolume = float.Parse(xmlDocument.FirstChild.SelectSingleNode("EffectsVolume").InnerText);
+            // The volumes are read and written in the invariant culture, so a file keeps its values
+            // when the device's decimal separator changes.
+            containedData.musicVolume = float.Parse(xmlDocument.FirstChild.SelectSingleNode("MusicVolume").InnerText, CultureInfo.InvariantCulture);
+            containedData.effectsVolume = float.Parse(xmlDocument.FirstChild.SelectSingleNode("EffectsVolume").InnerText, CultureInfo.InvariantCulture);
             containedData.controls = int.Parse(xmlDocument.FirstChild.SelectSingleNode("Controls").InnerText);
             containedData.isFirstGameLaunch = bool.Parse(xmlDocument.FirstChild.SelectSingleNode("IsFirstGameLaunch").InnerText);
             containedData.isGameFinished = bool.Parse(xmlDocument.FirstChild.SelectSingleNode("isGameFinished").InnerText);
@@ -362,8 +363,8 @@ public static class DataManager {
 	/// </summary>
 	public static void UpdateLocalDataFile() {
 
-		xmlDocument.FirstChild.SelectSingleNode("MusicVolume").InnerText = containedData.musicVolume.ToString();
-		xmlDocument.FirstChild.SelectSingleNode("EffectsVolume").InnerText = containedData.effectsVolume.ToString();
+		xmlDocument.FirstChild.SelectSingleNode("MusicVolume").InnerText = containedData.musicVolume.ToString(CultureInfo.InvariantCulture);
+		xmlDocument.FirstChild.SelectSingleNode("EffectsVolume").InnerText = containedData.effectsVolume.ToString(CultureInfo.InvariantCulture);
 		xmlDocument.FirstChild.SelectSingleNode("Controls").InnerText = containedData.controls.ToString();
 		xmlDocument.FirstChild.SelectSingleNode("IsFirstGameLaunch").InnerText = containedData.isFirstGameLaunch.ToString();
 		xmlDocument.FirstChild.SelectSingleNode("isGameFinished").InnerText = containedData.isGameFinished.ToString();
@@ -394,8 +395,8 @@ public static class DataManager {
     {
         XmlElement rootElement = (XmlElement)xmlDocument.AppendChild(xmlDocument.CreateElement("data"));
 
-        AddElement(rootElement, "MusicVolume", 0.5f.ToString());
-        AddElement(rootElement, "EffectsVolume", 0.5f.ToString());
+        AddElement(rootElement, "MusicVolume", 0.5f.ToString(CultureInfo.InvariantCulture));
+        AddElement(rootElement, "EffectsVolume", 0.5f.ToString(CultureInfo.InvariantCulture));
         AddElement(rootElement, "Controls", 0.ToString());
         AddElement(rootElement, "IsFirstGameLaunch", true.ToString());
         AddElement(rootElement, "isGameFinished", false.ToString());

@@ -57,8 +57,9 @@ public class GameCenterArchievements : MonoBehaviour
 
     void Awake()
     {
-        // Dictionary.Add throws on a duplicate key, so a second instance of this component throws
-        // here.
+        // The mapping is static, so a second instance starts it anew; Dictionary.Add would throw on
+        // the keys already there.
+        idsMapping.Clear();
         idsMapping.Add(COLLECT_ALL_SYMBOLS,"YOUR_ACHIEVEMENT_ID_COLLECT_ALL_SYMBOLS");
         idsMapping.Add(COLLECT_ALL_DOTS,"YOUR_ACHIEVEMENT_ID_COLLECT_ALL_DOTS");
         idsMapping.Add(FACEPALM, "YOUR_ACHIEVEMENT_ID_FACEPALM");

@@ -70,7 +70,7 @@ public class ImageAnimation : MonoBehaviour
         // valid sprite.
         int frame = (int)Mathf.Repeat(frameIndex, frames.Length);
 
-        if (image != null && image != frames[frame])
+        if (image != null && image.sprite != frames[frame])
             image.sprite = frames[frame];
     }
 

@@ -105,13 +105,15 @@ public class MainCamera : MonoBehaviour
 	public bool AutoZoom {
 		get { return autoZoom; }
 		// Turning auto zoom on is deferred: the size target resets to normal and FixedUpdate
-		// enables it once the camera is within 0.2 of that size.
+		// enables it once the camera is within 0.2 of that size. Turning it off drops a pending
+		// enable.
 		set {
 			if (value) { //Если автоматический зум TRUE, то:
 				newCameraSize = normalCameraSize;
 				waitForAutoZoom = true; //Установка точки в автозуме
 			} else {
 				autoZoom = value;
+				waitForAutoZoom = false;
 			}
 		}
 	}

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using HedgehogTeam.EasyTouch;
 using SVGImporter;
@@ -215,6 +216,8 @@ public class PreviewTests
         Click(Preview.backButton);
         Host.Run(1f);
         Assert.False(SceneManager.GetSceneByName("Full level 2").IsValid());
+        foreach (var gesture in new[] { "On_SimpleTap", "On_Cancel2Fingers" }) // the closed camera keeps no handler
+            Assert.Null(typeof(EasyTouch).GetField(gesture, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         OpenSelectedLevel();
         Click(Preview.chapters[3]);
         Host.Run(3f);
