@@ -57,7 +57,7 @@ public class Boolque : MonoBehaviour
         {
             animation.AddClip(clip, clip.name);
         }
-        animation.wrapMode = WrapMode.Loop;
+        animation.wrapMode = WrapMode.Once;
         transform.position -= new Vector3(0, 0, 5);
     }
 
@@ -87,9 +87,8 @@ public class Boolque : MonoBehaviour
         }
         else
         {
-            // A miss returns the world origin, not a "no hit" flag, and callers place the splash
-            // there.
-            return Vector2.zero;
+            // A miss returns the hero's own position, so callers place the splash where it crosses.
+            return from;
         }
     }
 
@@ -302,7 +301,7 @@ public class Boolque : MonoBehaviour
     {
         // The shape only follows the inspector values while a clip is playing; otherwise bones are
         // left as they are.
-        if (!animation.isPlaying)
+        if (animation == null || !animation.isPlaying)
         {
             return;
         }

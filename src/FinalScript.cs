@@ -23,7 +23,7 @@ public class FinalScript : MonoBehaviour {
     public float durationOfCameraMoving = 40;
     public float timeUroborosFromSymbolToStart = 5;
     public float timeUroborosFromStartToEndOfTitles = 25;
-    public float timeUroborosFromEndOfTitlesToFinish = 2;
+    public float timeUroborosFromEndOfTitlesToFinish = 4;
     public float timeToScaleUro = 2.5f;
     public float fullSizeUro = 0.8f;
     public float timeForMoveToFinalMovingPlatform = 2;
@@ -75,7 +75,7 @@ public class FinalScript : MonoBehaviour {
         finalMovingPlatform.BeginMovement();
         MobileMenu.Instance.HideInGameUIElements(0.7f);
         // Both delays count from this call, so the title swap and the menu load are timed
-        // independently; with the defaults both fire two seconds in.
+        // independently; with the defaults the menu load starts after the title swap's fades end.
         Invoke("HideTitle", delayBeforeChangeTitle);
         Invoke("LoadMenu", timeUroborosFromEndOfTitlesToFinish);
     }

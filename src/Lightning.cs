@@ -162,11 +162,11 @@ public class Lightning : MonoBehaviour {
     }
 
     void FixedUpdate() {
-        if (isDynamicTrigger) {
+        if (isDynamicTrigger && box != null) {
             box.offset = Vector2.right * (index + sectionLength * (sections - 0.5f) / this.length);
         }
 
-        if (movingPlatform != null) {
+        if (movingPlatform != null && box != null) {
             // On the linked moving platform the collider follows its colour against the current
             // world; otherwise it is re-enabled.
             if (Character.Instance.lastEnteredPlatform == movingPlatform) {

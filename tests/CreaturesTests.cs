@@ -390,13 +390,17 @@ public class CreaturesTests
         Assert.Equal(new Vector3(4, 0, -5), boolque.transform.position, new Vector3Comparer(0.01f));
         Assert.False(clips.isPlaying);
 
-        // Fast, "FromBlack", here: it plays, and a crossing while it plays is left out.
-        clips.AddClip(new AnimationClip { name = "FromBlack" }, "FromBlack");
+        // Fast, "FromBlack", here: it plays, and a crossing while it plays is left out; once the clip
+        // has ended, the next crossing plays again.
+        clips.AddClip(new AnimationClip { name = "FromBlack", length = 0.5f }, "FromBlack");
         cross(new Vector2(6, -2), new Vector2(0, 20), black1);
         Assert.True(clips.IsPlaying("FromBlack"));
         Assert.Equal(new Vector3(6, 0, -5), boolque.transform.position, new Vector3Comparer(0.01f));
         cross(new Vector2(8, -2), new Vector2(0, 20), black1);
         Assert.Equal(new Vector3(6, 0, -5), boolque.transform.position, new Vector3Comparer(0.01f));
+        Host.Run(0.6f);
+        cross(new Vector2(8, -2), new Vector2(0, 20), black1);
+        Assert.Equal(new Vector3(8, 0, -5), boolque.transform.position, new Vector3Comparer(0.01f));
     }
 
     [Fact]
