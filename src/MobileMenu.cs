@@ -299,11 +299,11 @@ public class MobileMenu : MonoBehaviour
             windowFullOpenAnimationFinished = true;
         }
 
-        Instance.currentSceneName = sceneName;
         Instance.currentLevelIndex = levelIndex;
 
         Application.backgroundLoadingPriority = ThreadPriority.Low;
         var unloadCurrentSceneOp = UnloadCurrentSceneReturnOp();
+        Instance.currentSceneName = sceneName;
         AsyncOperation unloadPreviewSceneOp = null;
         if (LevelPreview.Instance) {
             unloadPreviewSceneOp = LevelPreview.Instance.UnloadPreviewScene();

@@ -605,7 +605,9 @@ public class Spiral : MonoBehaviour
     private void DoAutoScroll(float scrollValue, float scrollDuration, Ease easeType)
     {
         // The tween drives the scroll through DoScroll, so sounds, positions and level info stay
-        // in sync.
+        // in sync. A scroll still running is stopped first, so only one tween drives the scroll.
+        if (scrollTweener != null)
+            scrollTweener.Kill();
         scrollTweener = DOTween.To(() => actualScrollValue,
                                    x =>
                                    {
@@ -622,6 +624,9 @@ public class Spiral : MonoBehaviour
             OnLevelChanged();
         }).OnKill(delegate
         {
+            // A completed tween is then auto-killed: OnComplete has already settled it.
+            if (scrollTweener == null)
+                return;
             scrollTweener = null;
             spiralRenderer.UpdateHeight(0);
             OnLevelChanged();

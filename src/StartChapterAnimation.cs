@@ -37,7 +37,7 @@ public class StartChapterAnimation : MonoBehaviour
 
     public void Init()
     {
-        if (!transform.parent.Equals(Character.Instance.transform))
+        if (transform.parent != Character.Instance.transform)
             transform.SetParent(Character.Instance.transform);
 
         // The character is held still while the intro plays.

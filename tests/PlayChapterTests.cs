@@ -178,6 +178,24 @@ public class PlayChapterTests
     }
 
     [Fact]
+    public void PlayingAnotherChapterUnloadsTheOneBeingPlayed()
+    {
+        InChapter();
+        Menu.Play(1, 1, false, true);
+        Host.Run(0.5f);
+        Assert.False(SceneManager.GetSceneByName("Chapter 2.1").IsValid());
+        Assert.True(SceneManager.GetSceneByName("Chapter 2.2").IsValid());
+    }
+
+    [Fact]
+    public void AnIntroAtTheSceneRootIsPutOnTheHeroAndPlays()
+    {
+        World.LaunchLater();
+        Menu.onChapterLoaded += () => StartChapterAnimation.Instance.transform.SetParent(null);
+        World.PlayChapter(1, 0, 2.5f);
+    }
+
+    [Fact]
     public void BackToTheMenuUnloadsTheChapterAndShowsTheSpiral()
     {
         World.LaunchLater(() => DataManager.containedData.maxAvailableLevel = 1);

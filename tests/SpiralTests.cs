@@ -96,6 +96,23 @@ public class SpiralTests
     }
 
     [Fact]
+    public void AFingerStopsAnAutoScrollStartedDuringAnother()
+    {
+        World.LaunchLater(() => DataManager.containedData.maxAvailableLevel = 5);
+        LevelButton(6).GetComponent<Button>().onClick.Invoke();
+        for (int i = 0; i < 7; i++)
+            Host.Frame();
+        Spiral.Instance.FocusOnNextLevel(); // on to level 8 while the scroll to level 7 ends
+        for (int i = 0; i < 3; i++)
+            Host.Frame();
+        TouchFrame(OnCircle(0), TouchPhase.Began);
+        string held = LevelButton(7).name;
+        TouchFrame(OnCircle(0), TouchPhase.Stationary);
+        TouchFrame(OnCircle(0), TouchPhase.Stationary);
+        Assert.Equal(held, LevelButton(7).name);
+    }
+
+    [Fact]
     public void TappingLevelsWhoseLastDigitsSpell20142014TurnsOnDebugAndSavesIt()
     {
         string folder = World.LaunchLater();
