@@ -601,6 +601,11 @@ public class Platform : Materia
 
             otherCurrentPointFromStart++;
             moved = true;
+            if (otherCurrentPointFromStart >= otherPoints.Length)
+            {
+                otherCurrentPointFromStart = otherPoints.Length - 1;
+                break;
+            }
         }
         int touched1 = 0;
         int touched2 = 0;
@@ -614,6 +619,11 @@ public class Platform : Materia
             touched2 = touched1;
             otherCurrentPointFromFinish--;
             deminished = true;
+            if (otherCurrentPointFromFinish < 0)
+            {
+                otherCurrentPointFromFinish = 0;
+                break;
+            }
         }
 
         touched1 = touched2;
@@ -833,6 +843,7 @@ public class Platform : Materia
         return (number % 2) == 0 ? false : true;
     }
     bool isRunningCoroutine;
+    IEnumerator movement;
 
     /// <summary>
     /// Child platforms start with their colliders disabled. Whether this collider starts disabled
@@ -914,7 +925,7 @@ public class Platform : Materia
             if (isRunningCoroutine)
             {
                 isRunningCoroutine = false;
-                StopCoroutine(MovementFixedUpdate());
+                StopCoroutine(movement);
             }
         }
     }
@@ -926,7 +937,7 @@ public class Platform : Materia
             if (!isRunningCoroutine)
             {
                 isRunningCoroutine = true;
-                StartCoroutine(MovementFixedUpdate());
+                StartCoroutine(movement = MovementFixedUpdate());
             }
         }
     }
@@ -1081,7 +1092,7 @@ public class Platform : Materia
             if (!isRunningCoroutine)
             {
                 isRunningCoroutine = true;
-                StartCoroutine(MovementFixedUpdate());
+                StartCoroutine(movement = MovementFixedUpdate());
             }
         }
         else
@@ -1348,7 +1359,7 @@ public class Platform : Materia
         }
         else
         {
-            transform.position = Vector2.Lerp(transform.position, CalculateBezierPoint(animationTime, p0, p1, p2, p3), 1f);
+            transform.position = Vector2.Lerp(transform.position, CalculateBezierPoint(t, p0, p1, p2, p3), 1f);
 
         }
 

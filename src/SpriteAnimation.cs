@@ -119,9 +119,10 @@ public class SpriteAnimation : MonoBehaviour
     public void Play()
     {
         isPlaying = true;
-        // Each call starts another coroutine; calling it while already playing runs two loops at
-        // once.
-        StartCoroutine(PlayAnimation());
+        // A coroutine that is still running (paused within its wait) goes on, so only one loop
+        // plays at a time.
+        if (!isRunningCoroutine)
+            StartCoroutine(PlayAnimation());
     }
 
     void OnDisable()
@@ -156,9 +157,11 @@ public class SpriteAnimation : MonoBehaviour
 
     public void SetFrames(List<Mesh> arr)
     {
-        // Replaces the frames without touching currentFrame, which can then be out of range for a
-        // shorter list.
+        // Replaces the frames; currentFrame is kept unless it is out of range for a shorter list,
+        // then it goes back to the first frame.
         frames = arr.ToArray();
+        if (currentFrame >= frames.Length)
+            currentFrame = 0;
     }
     public void Refresh()
     {

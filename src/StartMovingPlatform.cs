@@ -7,6 +7,7 @@ using UnityEngine;
 public class StartMovingPlatform : MonoBehaviour
 {
     private bool moveStarted = false;
+    private bool inputGivenBack = false;
     private GameObject character;
 
     private void OnCollisionEnter2D(Collision2D col)
@@ -22,11 +23,12 @@ public class StartMovingPlatform : MonoBehaviour
 
     void Update()
     {
-        // Input is given back once the platform's playAnimationAtStart flag is off; after that the
-        // platform keeps shrinking toward zero.
+        // Input is given back once, when the platform's playAnimationAtStart flag is off; after that
+        // the platform keeps shrinking toward zero.
         if (!gameObject.GetComponent<Platform>().playAnimationAtStart && character != null)
         {
-            character.GetComponent<Character>().inputFromPlayer = true;
+            if (!inputGivenBack)
+                character.GetComponent<Character>().inputFromPlayer = inputGivenBack = true;
             transform.localScale = Vector3.Lerp(transform.localScale, Vector3.zero, Time.deltaTime);
         }
     }

@@ -160,6 +160,12 @@ public class LevelObjectsTests
         Assert.True(lift.GetComponent<Rigidbody2D>() == null);
         Assert.InRange(lift.transform.localScale.x, 0.5f, 0.99f);
         Assert.True(hero.transform.position.y > 9.5f);
+
+        // It gives them back only once: paused, the hero has none.
+        World.Click(InGameUI.Instance.pauseButton);
+        World.Click(InGameUI.Instance.pauseButton);
+        Host.Frame();
+        Assert.False(hero.inputFromPlayer);
     }
 
     [Fact]
@@ -309,6 +315,18 @@ public class LevelObjectsTests
         Assert.False(mover.connectedWithOtherPlatform);
         Assert.Equal(moverOutline, Points(mover));
         Assert.Equal(partnerOutline, Points(partner));
+
+        // A mover wider than its partner covers it whole: the partner folds to a point, then is whole again.
+        var small = Rect("Small", Colour.BLACK, Kind.STATIC, new Vector2(240, 0.5f), 1, 1);
+        var smallOutline = Points(small);
+        var wide = Rect("Wide", Colour.WHITE, Kind.MOVING, new Vector2(234, 0), 4, 4);
+        wide.animationPath = Path(new Vector2(234, 0), WrapMode.Once, 2, new Vector2(246, 0));
+        wide.other = small.GetComponent<EdgeCollider2D>();
+        On(small, wide);
+        Host.Run(1f); // x 240
+        Assert.Single(Points(small).Distinct());
+        Host.Run(1.2f); // x 246
+        Assert.Equal(smallOutline.Append(smallOutline[0]), Points(small)); // closed once more
     }
 
     [Fact]
@@ -943,6 +961,10 @@ public class LevelObjectsTests
         Host.Run(0.2f);
         Assert.Equal(2, pauses);
         Assert.Equal("f3", ended.GetComponent<MeshFilter>().sharedMesh.name);
+        // Given fewer frames than the one it is on, it goes back to the first.
+        ended.SetFrames(frames.Take(2).ToList());
+        ended.Refresh();
+        Assert.Equal("f0", ended.GetComponent<MeshFilter>().sharedMesh.name);
         ended.Stop();
         Assert.Equal("f0", ended.GetComponent<MeshFilter>().sharedMesh.name);
     }
