@@ -38,7 +38,10 @@ public class AnimationTrigger : MonoBehaviour {
         if (collider.GetComponent<Character>())
         {
             // The delegates are rebuilt on each entry so the list index i matches animations[i]
-            // when they are removed on exit.
+            // when they are removed on exit; those of an entry without an exit are removed first.
+            for (int i = 0; i < loopDelegates.Count; i++)
+                if (animations[i].animator != null)
+                    animations[i].animator.PauseEvent -= loopDelegates[i];
             loopDelegates = new List<Action>();
             for (int i = 0; i < animations.Length; i++)
             {

@@ -52,8 +52,8 @@ public class LightObject : MonoBehaviour
         if (ostOfStartPoint >= points.Length)
             ostOfStartPoint -= points.Length;
         System.Array.Copy(points, ostOfStartPoint, vector2S, 0, l >= 0 ? l : 0);
-        // The head copy starts at index 1 so the duplicated closing point is not copied twice.
-        System.Array.Copy(points, l >= 0 ? 1 : Mathf.Abs(l), vector2S, l >= 0 ? l : 0, l >= 0 ? startPoint : vector2S.Length);
+        // The head copy starts at index k, after the dropped extra points.
+        System.Array.Copy(points, l >= 0 ? k : Mathf.Abs(l), vector2S, l >= 0 ? l : 0, l >= 0 ? startPoint : vector2S.Length);
         edgeCollider.points = vector2S;
     }
 }

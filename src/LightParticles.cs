@@ -41,6 +41,7 @@ public class LightParticles : MonoBehaviour
     private float time;
     private bool isActive;
     private bool isFinal;
+    private int animationRun;
 
     /// <summary>
     /// Restores the defaults whenever a min/max pair is reversed, so Random.Range always gets an
@@ -199,10 +200,10 @@ public class LightParticles : MonoBehaviour
         {
             var particle = tempParticles[i];
             particle.gameObject.SetActive(false);
-            // The pool is refilled without clearing tempParticles, so those particles are then
-            // listed in both.
+            particle.DOKill();
             particles.Push(particle);
         }
+        tempParticles.Clear();
     }
 
     public void OnBecameInvisibleHandler()
@@ -249,11 +250,13 @@ public class LightParticles : MonoBehaviour
     private IEnumerator StartAnimation()
     {
         isActive = true;
+        // A newer run (seen again before this one noticed it went out of sight) ends this one.
+        var run = ++animationRun;
         // Both branches divide by 6, so a sixth of the pool is pre-warmed however spiralMode is
         // set.
         var startParticlesCount = particlesCount / (spiralMode ? 6 : 6);
         bool normalTime = false;
-        while (isActive)
+        while (isActive && run == animationRun)
         {
             // Waits for a free particle instead of allocating, so at most particlesCount particles
             // are live at once.

@@ -14,4 +14,14 @@ public class ParticleAppear : MonoBehaviour
 		Debug.Log("Yes");
 		GetComponent<ParticleRenderer>().enabled = true;
 	}
+
+	void Update()
+	{
+		// A disabled renderer gets no OnBecameVisible, so its coming back into view is looked for here.
+		if (GetComponent<ParticleRenderer>().enabled)
+			return;
+		Vector3 view = Camera.main.WorldToViewportPoint(transform.position);
+		if (view.x >= 0 && view.x <= 1 && view.y >= 0 && view.y <= 1)
+			OnBecameVisible();
+	}
 }

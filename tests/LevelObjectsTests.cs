@@ -385,6 +385,9 @@ public class LevelObjectsTests
         hinge.Switch();
         Assert.Equal(new[] { l[1], l[2], l[3], l[0] }, Points(light));
         Assert.Equal(new[] { o[2], o[3], o[0], o[1] }, Points(lit));
+        lit.edgeProperties.points = new[] { o[0], o[1], o[2], o[3], o[0], o[1] }; // two stored beyond the count, dropped first
+        hinge.Switch();
+        Assert.Equal(new[] { o[1], o[2], o[3], o[0] }, Points(lit));
     }
 
     // ---- b) simple motions
@@ -603,6 +606,18 @@ public class LevelObjectsTests
         Assert.Equal(frozen.Select(t => t.localPosition), live(final).Select(t => t.localPosition));
         Assert.True(kept != null);
         Assert.NotEmpty(live(other));
+
+        // Out of sight and straight back: one run goes on spawning, not two. Switched off, each particle
+        // goes back to the pool once.
+        kept.lifeTime = 1;
+        kept.frequency = 0.2f;
+        other.SendMessage("OnBecameInvisible");
+        other.SendMessage("OnBecameVisible");
+        Host.Run(2.5f);
+        Assert.InRange(live(other).Length, 1, 9); // one a 0.2 s for 1.2 s
+        kept.enabled = false;
+        Host.Run(1.5f);
+        Assert.Equal(12, ((Stack<Transform>)typeof(LightParticles).GetField("particles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kept)).Count);
     }
 
     [Fact]
@@ -628,10 +643,12 @@ public class LevelObjectsTests
 
         sparks.SendMessage("OnBecameInvisible");
         flowers.SendMessage("OnBecameInvisible");
+        Host.Frame();
         Assert.False(renderer.enabled);
         Assert.False(animator.enabled);
         var late = Node("Late", new Vector2(320, 2), flowers).AddComponent<Animator>();
-        sparks.SendMessage("OnBecameVisible");
+        sparks.transform.position = (Vector2)Camera.main.transform.position; // back in view: a disabled renderer gets no OnBecameVisible
+        Host.Frame();
         flowers.SendMessage("OnBecameVisible");
         Assert.True(renderer.enabled);
         Assert.True(animator.enabled && late.enabled);
@@ -899,6 +916,14 @@ public class LevelObjectsTests
         Host.Run(2f);
         Assert.False(opening.IsPlaying);
         Assert.Equal(5, opening.currentFrame);
+
+        // A second collider of the hero enters before the first leaves: one exit still ends the replays.
+        Touch(stage.transform, hero);
+        Touch(stage.transform, hero);
+        Touch(stage.transform, hero, "OnTriggerExit2D");
+        opening.Play();
+        Host.Run(1.25f);
+        Assert.False(opening.IsPlaying);
     }
 
     [Fact]
