@@ -27,7 +27,7 @@ public static class DataManager {
 	/// </summary>
 	public static DataContainer containedData;
 	/// <summary>
-	/// Flat array indexed as level * 3 + chapter; the 3 must match ChaptersPerLevel. Null unless a
+	/// Flat array indexed as level * ChaptersPerLevel + chapter. Null unless a
 	/// DotsInfo instance existed when Init ran.
 	/// </summary>
 	public static int[] maxDotsCount;
@@ -148,7 +148,7 @@ public static class DataManager {
 
 		int currentDotsCount = MorseCodeManager.GetDotsCount (GetDotsBitcode(level, chapter));
 		// Throws if maxDotsCount is null, which happens when no DotsInfo was present at Init.
-		int maxDotsCount = DataManager.maxDotsCount [level * 3 + chapter];
+		int maxDotsCount = DataManager.maxDotsCount [level * ChaptersPerLevel + chapter];
 
 		return currentDotsCount == maxDotsCount;
 	}
@@ -490,7 +490,7 @@ public static class DataManager {
             {
                 int bitcode = 0;
                 // Sets the lowest n bits: with 4 dots the bitcode is 1 + 2 + 4 + 8 = 15.
-                for(int i = 0; i < maxDotsCount[level * 3 + chapter]; i++)
+                for(int i = 0; i < maxDotsCount[level * ChaptersPerLevel + chapter]; i++)
                 {
                     bitcode += System.Convert.ToInt32(Math.Pow(2, i));
                 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Scene-side table of the dot pattern per chapter, indexed as level * 3 + chapter.
+/// Scene-side table of the dot pattern per chapter, indexed as level * DataManager.ChaptersPerLevel + chapter.
 /// </summary>
 public class DotsInfo : MonoBehaviour
 {

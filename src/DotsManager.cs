@@ -64,9 +64,9 @@ public class DotsManager:MonoBehaviour
     {
         // The dot count and the markcode both come from DotsInfo, so they share one length and
         // markCode[j] stays in range.
-        int dotsCount = DataManager.maxDotsCount[level * 3 + chapter];
+        int dotsCount = DataManager.maxDotsCount[level * DataManager.ChaptersPerLevel + chapter];
         string collectedDotsBitcode = MorseCodeManager.ConvertToBitcode( DataManager.GetDotsBitcode(level, chapter));
-        string markcode = DotsInfo.Instance.dotsCodes[level * 3 + chapter];
+        string markcode = DotsInfo.Instance.dotsCodes[level * DataManager.ChaptersPerLevel + chapter];
         ShowDots(time, dotsCount, collectedDotsBitcode, markcode, delayTime);
     }
 

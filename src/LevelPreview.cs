@@ -573,7 +573,7 @@ public class LevelPreview : MonoBehaviour
             {
                 // The symbol frames run three per level. For level 2, chapter 1 the frame is 2 × 3
                 // + 1 = 7.
-                int symbolIndex = currentLevel * 3 + chapterIndex;
+                int symbolIndex = currentLevel * DataManager.ChaptersPerLevel + chapterIndex;
                 // If the same symbol is already shown it stays open, and the sequence is empty.
                 if (symbolsHolder.currentFrame != symbolIndex)
                 {
@@ -582,7 +582,7 @@ public class LevelPreview : MonoBehaviour
                     seq.Append(CreateSymbolCloseAnimation(duration / 2f));
                     seq.AppendCallback(() =>
                     {
-                        symbolsHolder.GoToFrame(currentLevel * 3 + chapterIndex);
+                        symbolsHolder.GoToFrame(currentLevel * DataManager.ChaptersPerLevel + chapterIndex);
                     });
                     seq.Append(CreateSymbolOpenAnimation(duration / 2f));
                 }
@@ -595,7 +595,7 @@ public class LevelPreview : MonoBehaviour
         else if (isCollected)
         {
             symbolsHolder.gameObject.SetActive(true);
-            symbolsHolder.GoToFrame(currentLevel * 3 + chapterIndex);
+            symbolsHolder.GoToFrame(currentLevel * DataManager.ChaptersPerLevel + chapterIndex);
             seq.Append(CreateSymbolOpenAnimation(duration));
         }
         return seq;
@@ -1446,7 +1446,7 @@ public class LevelPreview : MonoBehaviour
     {
         int currentDotsCount = MorseCodeManager.GetDotsCount(DataManager.GetDotsBitcode(currentLevel, chapterIndex));
         // maxDotsCount uses the same three-per-level layout as the symbol frames.
-        int maxDotsCount = DataManager.maxDotsCount[currentLevel * 3 + chapterIndex];
+        int maxDotsCount = DataManager.maxDotsCount[currentLevel * DataManager.ChaptersPerLevel + chapterIndex];
         dotsInfoText.text = currentDotsCount + "/" + maxDotsCount;
     }
 
@@ -1488,7 +1488,7 @@ public class LevelPreview : MonoBehaviour
         {
             symbolLeftHalf.rotation = Quaternion.Euler(Vector3.forward * 45);
             symbolRightHalf.rotation = Quaternion.Euler(-Vector3.forward * 45);
-            symbolsHolder.GoToFrame(currentLevel * 3 + indexOfFocusedChapter);
+            symbolsHolder.GoToFrame(currentLevel * DataManager.ChaptersPerLevel + indexOfFocusedChapter);
             symbolsHolder.transform.localScale = Vector3.one * 0.04f;
             symbolsHolder.gameObject.SetActive(true);
         }

@@ -627,7 +627,7 @@ public class MobileMenu : MonoBehaviour
                 if (DataManager.GetSymbol(level, i)) {
                     symbOnPopUp[i].GetComponent<SVGImage>().enabled = true;
                     // The frames are laid out three per level. Level 2, symbol 1 uses frame 7.
-                    symbOnPopUp[i].GetComponent<SVGImage>().vectorGraphics = symbolsHolder.frames[3 * level + i];
+                    symbOnPopUp[i].GetComponent<SVGImage>().vectorGraphics = symbolsHolder.frames[DataManager.ChaptersPerLevel * level + i];
                 } else {
                     symbOnPopUp[i].GetComponent<SVGImage>().enabled = false;
                     symbOnPopUp[i].GetComponent<SVGImage>().vectorGraphics = null;
