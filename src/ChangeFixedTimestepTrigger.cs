@@ -7,7 +7,7 @@ public class ChangeFixedTimestepTrigger : MonoBehaviour
     /// Overwritten in Start with the project's fixed timestep; this value only applies if Start has
     /// not run.
     /// </summary>
-    private float originalTimestep = 0.006f;
+    private float originalTimestep = TimeUtil.DefaultFixedTimeStep;
 
     void Start()
     {

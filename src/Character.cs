@@ -497,11 +497,11 @@ public class Character : MonoBehaviour
         verts[vertsCount] = Vector3.zero;
         for (var i = 0; i < vertsCount; i++)
         {
-            float X = Mathf.Cos(Mathf.Deg2Rad * (360f / vertsCount * i));
-            float Y = Mathf.Sin(Mathf.Deg2Rad * (360f / vertsCount * i));
+            float cos = Mathf.Cos(Mathf.Deg2Rad * (360f / vertsCount * i));
+            float sin = Mathf.Sin(Mathf.Deg2Rad * (360f / vertsCount * i));
             // Cosine goes to y and sine to x, so the rim starts at the top rather than the right.
-            verts[i].y = X * radius;
-            verts[i].x = Y * radius;
+            verts[i].y = cos * radius;
+            verts[i].x = sin * radius;
             verts[i].z = 0;
             tris[i * 3] = i;
             tris[i * 3 + 1] = vertsCount;
@@ -519,7 +519,7 @@ public class Character : MonoBehaviour
     {
         // A fixed step of 0.006 s (about 167 physics steps per second) applies to the whole game,
         // not just this object; the jump and dot speeds are tuned per fixed step.
-        Time.fixedDeltaTime = 0.006f;
+        Time.fixedDeltaTime = TimeUtil.DefaultFixedTimeStep;
         visualBody.transform.localPosition = Vector3.zero;
         rigidbody.gravityScale = gravityScale;
         rigidbody.constraints = RigidbodyConstraints2D.FreezeRotation;
@@ -634,9 +634,9 @@ public class Character : MonoBehaviour
         {
             // 2.5 - светлячок очень медленно перемещается
             dotsPositions[n] = new Vector3(dotsPositions[n].x, dotsPositions[n].y, dotsPositions[n].z + Time.fixedDeltaTime * 2.5f);
-            Vector3 tmp = (Vector3)Vector2.Lerp(new Vector2(dotsPositions[n].x, dotsPositions[n].y), new Vector2(transform.position.x, transform.position.y), dotsPositions[n].z);
-            tmp.z = dot.position.z;
-            dot.position = tmp;
+            Vector3 dotPosition = Vector2.Lerp(new Vector2(dotsPositions[n].x, dotsPositions[n].y), new Vector2(transform.position.x, transform.position.y), dotsPositions[n].z);
+            dotPosition.z = dot.position.z;
+            dot.position = dotPosition;
             // Within 0.2 units the dot counts as collected. At most one dot is removed per call,
             // and the loop breaks right away because the list was modified.
             if (new Vector2(transform.position.x - dot.position.x, transform.position.y - dot.position.y).magnitude < 0.2f)
@@ -956,11 +956,11 @@ public class Character : MonoBehaviour
                 col.gameObject.GetComponentInChildren<Animator>().CrossFade("FlowerLift", 0f);
                 break;
             case "Flowers":
-                var temp = col.gameObject.GetComponentInChildren<Follower>();
-                if (temp != null&&!temp.FlowerRespawnAnimationIsPlayed)
+                var follower = col.gameObject.GetComponentInChildren<Follower>();
+                if (follower != null&&!follower.FlowerRespawnAnimationIsPlayed)
                 {
-                    temp.FlowerStartCondition();
-                    temp.FlowerRespawn();
+                    follower.FlowerStartCondition();
+                    follower.FlowerRespawn();
                 }
                 break;
             case "BeatifulBranches":
@@ -1076,11 +1076,11 @@ public class Character : MonoBehaviour
                 
                 break;
             case "Group":
-                var other = col.gameObject.GetComponent<Group>();
+                var group = col.gameObject.GetComponent<Group>();
 
-                if (other)
+                if (group)
                 {
-                    other.Activate();
+                    group.Activate();
                 }
                 else if (Game.IsDebugMode)
                 {
@@ -1539,7 +1539,7 @@ public class Character : MonoBehaviour
                     }
                     // Stored for the delayed ControlColorCheck; it must be set before that invoke
                     // fires, which it is because the invoke waits at least 0.05 s.
-                    controlCollider = (Collider2D)collider;
+                    controlCollider = collider;
                     // When the character is outside a light's linked outline, a black light paired
                     // with a white one forces the black world, and a white light paired with a
                     // black one forces the white world, overriding the result above.
@@ -1648,11 +1648,11 @@ public class Character : MonoBehaviour
             switch (collider.tag)
             {
                 case "Group":
-                    var other = collider.gameObject.GetComponent<Group>();
+                    var group = collider.gameObject.GetComponent<Group>();
 
-                    if (other)
+                    if (group)
                     {
-                        other.Deactivate();
+                        group.Deactivate();
                     }
                     else if (Game.IsDebugMode)
                     {
@@ -1719,10 +1719,10 @@ public class Character : MonoBehaviour
     /// <summary>
     /// Any contact counts as grounded, including walls and ceilings.
     /// </summary>
-    private void OnCollisionStay2D(Collision2D platform)
+    private void OnCollisionStay2D(Collision2D collision)
     {
         isGrounded = true;
-        currentCollisionStayPlatform = platform.collider.gameObject;
+        currentCollisionStayPlatform = collision.collider.gameObject;
     }
 
     private void OnCollisionExit2D(Collision2D collision)
@@ -1940,10 +1940,10 @@ public class Character : MonoBehaviour
         {
             if (currentCollisionStayPlatform)
             {
-                var self = currentCollisionStayPlatform.GetComponent<Platform>();
-                if (self)
+                var stayPlatform = currentCollisionStayPlatform.GetComponent<Platform>();
+                if (stayPlatform)
                 {
-                    if (self.Type != Platform.PlatformType.NO_SWAP)
+                    if (stayPlatform.Type != Platform.PlatformType.NO_SWAP)
                     {
                         touchingNoSwapPlatform = false;
                     }

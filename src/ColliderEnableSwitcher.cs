@@ -7,20 +7,20 @@ public class ColliderEnableSwitcher : MonoBehaviour {
     void Start () {
 		// Colliders start off and ignore ignoreCollider, so the character passes through until it
 		// enters this trigger.
-		foreach(var i in colliders)
+		foreach(var collider in colliders)
 		{
-			Physics2D.IgnoreCollision(i, ignoreCollider);
-			i.enabled = false;
+			Physics2D.IgnoreCollision(collider, ignoreCollider);
+			collider.enabled = false;
 		}
 	}
 
 	private void OnTriggerEnter2D(Collider2D col) {
 		if(col.gameObject.CompareTag("Character"))
 		{
-			foreach(var i in colliders)
+			foreach(var collider in colliders)
 			{
-				Physics2D.IgnoreCollision(i, col, false);
-				i.enabled = true;
+				Physics2D.IgnoreCollision(collider, col, false);
+				collider.enabled = true;
 			}
 		}
 	}
@@ -30,12 +30,12 @@ public class ColliderEnableSwitcher : MonoBehaviour {
 		if (col.gameObject.CompareTag("Character"))
 		{
 
-			foreach (var i in colliders)
+			foreach (var collider in colliders)
 			{
-				i.enabled = false;
+				collider.enabled = false;
 				// Collision with the leaving character is ignored again on exit, mirroring the
 				// re-enable on enter.
-				Physics2D.IgnoreCollision(i, col, true);
+				Physics2D.IgnoreCollision(collider, col, true);
 			}
 		}
 	}

@@ -63,8 +63,8 @@ public class FluidEdge : MonoBehaviour
             if (p.lastActiveEdge != null && p.lastActiveEdge.enabled)
                 p.lastActiveEdge.enabled = false;
 
-            foreach (Platform a in platforms)
-                a.edge.enabled = false;
+            foreach (Platform platform in platforms)
+                platform.edge.enabled = false;
 
             (p.lastActiveEdge = edges[GetEdgeIndex(time)]).enabled = true;
         }

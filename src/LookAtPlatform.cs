@@ -3,15 +3,15 @@ using UnityEngine;
 public class LookAtPlatform : MonoBehaviour
 {
     private Transform target;
-    private Platform other;
+    private Platform platform;
 
     private void Start()
     {
-        other = GetComponent<Platform>();
-        other.fusionWithMovingPlatform = true;
+        platform = GetComponent<Platform>();
+        platform.fusionWithMovingPlatform = true;
 
         // Turns to face the linked platform every physics step.
-        target = other.other.transform;
+        target = platform.other.transform;
     }
 
     void FixedUpdate()

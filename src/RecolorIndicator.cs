@@ -90,52 +90,52 @@ public class RecolorIndicator : MonoBehaviour
     /// </summary>
     public static RecolorIndicator Create(Transform parent, bool inBlack = false)
     {
-        RecolorIndicator a = parent.gameObject.AddComponent<RecolorIndicator>();
+        RecolorIndicator indicator = parent.gameObject.AddComponent<RecolorIndicator>();
         if (inBlack)
         {
-            a.ringMaterial = new Material(Shader.Find("Platform"));
-            a.emptyMaterial = new Material(Shader.Find("Platform"));
-            a.ringMaterial.color = Color.white;
-            a.emptyMaterial.color = Color.black;
+            indicator.ringMaterial = new Material(Shader.Find("Platform"));
+            indicator.emptyMaterial = new Material(Shader.Find("Platform"));
+            indicator.ringMaterial.color = Color.white;
+            indicator.emptyMaterial.color = Color.black;
         }
         else {
-            a.ringMaterial = globalRingMaterial;
-            a.emptyMaterial = globalEmptyMaterial;
+            indicator.ringMaterial = globalRingMaterial;
+            indicator.emptyMaterial = globalEmptyMaterial;
         }
-        a.largeRing = Character.GetGameObject(Character.GetCircleMesh(largeRadius)).transform;
+        indicator.largeRing = Character.GetGameObject(Character.GetCircleMesh(largeRadius)).transform;
         // Both rings use the large-radius mesh; the small ring is told apart only by its scale and
         // its empty-colour material.
-        a.smallRing = Character.GetGameObject(Character.GetCircleMesh(largeRadius)).transform;
-        a.bubble = Character.GetGameObject(Character.GetCircleMesh(smallRadius)).transform;
+        indicator.smallRing = Character.GetGameObject(Character.GetCircleMesh(largeRadius)).transform;
+        indicator.bubble = Character.GetGameObject(Character.GetCircleMesh(smallRadius)).transform;
 
-        a.largeRing.GetComponent<Renderer>().sharedMaterial = a.ringMaterial;
-        a.smallRing.GetComponent<Renderer>().sharedMaterial = a.emptyMaterial;
-        a.bubble.GetComponent<Renderer>().sharedMaterial = a.ringMaterial;
+        indicator.largeRing.GetComponent<Renderer>().sharedMaterial = indicator.ringMaterial;
+        indicator.smallRing.GetComponent<Renderer>().sharedMaterial = indicator.emptyMaterial;
+        indicator.bubble.GetComponent<Renderer>().sharedMaterial = indicator.ringMaterial;
 
-        a.bubble.parent = a.smallRing.parent = a.largeRing.parent = parent;
-        a.bubble.localPosition = a.smallRing.localPosition = a.largeRing.localPosition = Vector3.zero;
+        indicator.bubble.parent = indicator.smallRing.parent = indicator.largeRing.parent = parent;
+        indicator.bubble.localPosition = indicator.smallRing.localPosition = indicator.largeRing.localPosition = Vector3.zero;
 
         // Puts the rings at different depths so the bubble draws in front of the small ring and
         // the small ring in front of the large one.
-        a.largeRing.position = new Vector3(a.largeRing.position.x, a.largeRing.position.y, -1);
-        a.smallRing.position = new Vector3(a.smallRing.position.x, a.smallRing.position.y, -1.5f);
-        a.bubble.position = new Vector3(a.bubble.position.x, a.bubble.position.y, -2);
+        indicator.largeRing.position = new Vector3(indicator.largeRing.position.x, indicator.largeRing.position.y, -1);
+        indicator.smallRing.position = new Vector3(indicator.smallRing.position.x, indicator.smallRing.position.y, -1.5f);
+        indicator.bubble.position = new Vector3(indicator.bubble.position.x, indicator.bubble.position.y, -2);
 
         // Setting the local Z afterwards replaces the world Z set above, leaving local depths of
         // -2, -2.5 and -3.
-        a.largeRing.localPosition = new Vector3(a.largeRing.localPosition.x, a.largeRing.localPosition.y, -2);
-        a.smallRing.localPosition = new Vector3(a.smallRing.localPosition.x, a.smallRing.localPosition.y, -2.5f);
-        a.bubble.localPosition = new Vector3(a.bubble.localPosition.x, a.bubble.localPosition.y, -3);
+        indicator.largeRing.localPosition = new Vector3(indicator.largeRing.localPosition.x, indicator.largeRing.localPosition.y, -2);
+        indicator.smallRing.localPosition = new Vector3(indicator.smallRing.localPosition.x, indicator.smallRing.localPosition.y, -2.5f);
+        indicator.bubble.localPosition = new Vector3(indicator.bubble.localPosition.x, indicator.bubble.localPosition.y, -3);
 
 
         // The 180 degree turn about Z is shared by all three circles, so they stay lined up with
         // each other.
-        a.bubble.localEulerAngles = a.smallRing.localEulerAngles = a.largeRing.localEulerAngles = Vector3.forward * 180;
-        a.bubble.localScale = Vector3.zero;
-        a.largeRing.localScale = Vector3.one * 0.3f;
-        a.smallRing.localScale = Vector3.one * 0.2f;
+        indicator.bubble.localEulerAngles = indicator.smallRing.localEulerAngles = indicator.largeRing.localEulerAngles = Vector3.forward * 180;
+        indicator.bubble.localScale = Vector3.zero;
+        indicator.largeRing.localScale = Vector3.one * 0.3f;
+        indicator.smallRing.localScale = Vector3.one * 0.2f;
 
-        return a;
+        return indicator;
     }
 
 }

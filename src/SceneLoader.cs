@@ -12,9 +12,9 @@ public class SceneLoader : MonoBehaviour
 
    public Transform[] triggers;
 
-   public void Crossing(Transform t)
+   public void Crossing(Transform trigger)
    {
-        if (t == triggers[0])
+        if (trigger == triggers[0])
         {
             // IsValid is false until a scene with that name is loaded, so a scene is never loaded
             // twice.
@@ -24,7 +24,7 @@ public class SceneLoader : MonoBehaviour
             if (SceneManager.GetSceneByName(nextScene).IsValid())
                 SceneManager.UnloadScene(nextScene);
         }
-        else if (t == triggers[1])
+        else if (trigger == triggers[1])
         {
             if (!SceneManager.GetSceneByName(nextScene).IsValid())
                 SceneManager.LoadSceneAsync(nextScene, LoadSceneMode.Additive);
