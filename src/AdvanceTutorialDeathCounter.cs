@@ -8,7 +8,7 @@ public class AdvanceTutorialDeathCounter : MonoBehaviour {
 
     private int deathsCount = 0;
     public int maxDeaths = 3;
-    private bool charactetIsDead = false;
+    private bool isCharacterInside = false;
     public GameObject questionObject;
 
     void Start()
@@ -26,7 +26,7 @@ public class AdvanceTutorialDeathCounter : MonoBehaviour {
     {
         if (col.gameObject.tag.Equals("Character"))
         {
-            charactetIsDead = true;
+            isCharacterInside = true;
         }
     }
 
@@ -34,13 +34,13 @@ public class AdvanceTutorialDeathCounter : MonoBehaviour {
     {
         if (col.gameObject.tag.Equals("Character"))
         {
-            charactetIsDead = false;
+            isCharacterInside = false;
         }
     }
 
     void DeathCount()
     {
-        if (charactetIsDead)
+        if (isCharacterInside)
         {
             deathsCount++;
 
@@ -53,7 +53,7 @@ public class AdvanceTutorialDeathCounter : MonoBehaviour {
                 questionObject.GetComponent<Animation>().Play();
 
                 deathsCount = 0;
-                charactetIsDead = false;
+                isCharacterInside = false;
                 gameObject.GetComponent<Collider2D>().enabled = false;
 
             }

@@ -103,7 +103,6 @@ public class AltSlowMotionTrigger : MonoBehaviour {
         float timer = 0;
         while (timer < time)
         {
-            float newTimeScale = Mathf.Lerp(start, end, timer / time);
             TimeUtil.SetTimeScaleAndChangeFixedTimeStep(Mathf.Lerp(start, end, timer / time));
             timer += Time.realtimeSinceStartup - lastTime;
             lastTime = Time.realtimeSinceStartup;

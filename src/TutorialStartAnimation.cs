@@ -10,7 +10,7 @@ public class TutorialStartAnimation : MonoBehaviour {
     public SpriteAnimation anim;
     public Transform playGraphics;
     private bool isCharacterFrozen = false;
-    private bool upd = true;
+    private bool isWaitingForScaleDown = true;
 
     public static TutorialStartAnimation Instance {
         get;
@@ -97,11 +97,11 @@ public class TutorialStartAnimation : MonoBehaviour {
 
     void Update()
     {
-        // Fires once, when the animation passes 80 % of its frames, e.g. past frame 40 of 50; upd
-        // blocks any repeat.
-        if (upd && anim.currentFrame > anim.FramesCount*0.8f)
+        // Fires once, when the animation passes 80 % of its frames, e.g. past frame 40 of 50;
+        // isWaitingForScaleDown blocks any repeat.
+        if (isWaitingForScaleDown && anim.currentFrame > anim.FramesCount*0.8f)
         {
-            upd = false;
+            isWaitingForScaleDown = false;
             ScaleDown();
         }
     }
