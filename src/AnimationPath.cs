@@ -32,9 +32,9 @@ public class AnimationPath : MonoBehaviour {
         /// Creates new scene objects for the curve and its points, so every construction adds them
         /// to the open scene.
         /// </summary>
-        public PathCurve(CurveType t)
+        public PathCurve(CurveType curveType)
         {
-            type = t;
+            type = curveType;
 
             curve = new GameObject("Curve");
 

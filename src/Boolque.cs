@@ -265,9 +265,6 @@ public class Boolque : MonoBehaviour
         // below; the same holds for index vertsCount+1 which is overwritten next.
         for (int i = 0; i < weights.Length - 1; i++)
         {
-            float s = (360f / vertsCount) * i;
-            s *= (1f / 360f);
-
             weights[i].weight0 = 1f;
             weights[i].boneIndex0 = i;
         }

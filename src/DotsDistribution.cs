@@ -87,7 +87,7 @@ public class DotsDistribution : MonoBehaviour {
 		for (int i = 0; i < maxDots; i++)
 		{
 			newPositionX += 50;
-            emptyDots[i] = (GameObject)Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
+            emptyDots[i] = Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
 			emptyDots[i].transform.parent = gameObject.transform;
             emptyDots[i].transform.localPosition = new Vector3(newPositionX, 50, 0);
             emptyDots[i].transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
@@ -113,7 +113,7 @@ public class DotsDistribution : MonoBehaviour {
 			if (morseCode[i] == '1' || morseCode[i] == '0')
 			{
 				newPositionX += 50;
-				emptyDots[i] = (GameObject)Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
+				emptyDots[i] = Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
 				emptyDots[i].transform.parent = gameObject.transform;
 			    emptyDots[i].transform.localPosition = new Vector3(newPositionX, 50, 0);
 			    emptyDots[i].transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
@@ -145,7 +145,7 @@ public class DotsDistribution : MonoBehaviour {
 		for (int i = 0; i < maxDots; i++)
 		{
 			newPositionX += 50;
-            dots[i] = (GameObject)Instantiate(dot_0, new Vector3(newPositionX, 50, 0), transform.rotation);
+            dots[i] = Instantiate(dot_0, new Vector3(newPositionX, 50, 0), transform.rotation);
             dots[i].transform.parent = gameObject.transform;
             dots[i].transform.localPosition = new Vector3(newPositionX, 50, 0);
             dots[i].transform.localScale = new Vector3(1, 1, 1);
@@ -170,7 +170,7 @@ public class DotsDistribution : MonoBehaviour {
             if (morseCode[i] == '1')
             {
                 newPositionX += 50;
-				dots[i] = (GameObject)Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
+				dots[i] = Instantiate(dot_1, new Vector3(newPositionX, 50, 0), transform.rotation);
 				dots[i].transform.parent = gameObject.transform;
 			    dots[i].transform.localPosition = new Vector3(newPositionX, 50, 0);
 			    dots[i].transform.localScale = new Vector3(1, 1, 1);
@@ -178,7 +178,7 @@ public class DotsDistribution : MonoBehaviour {
             else if (morseCode[i] == '0')
             {
                 newPositionX += 50;
-				dots[i] = (GameObject)Instantiate(dot_0, new Vector3(newPositionX, 50, 0), transform.rotation);
+				dots[i] = Instantiate(dot_0, new Vector3(newPositionX, 50, 0), transform.rotation);
 				dots[i].transform.parent = gameObject.transform;
 			    dots[i].transform.localPosition = new Vector3(newPositionX, 50, 0);
 			    dots[i].transform.localScale = new Vector3(1, 1, 1);

@@ -43,17 +43,17 @@ public class LightObject : MonoBehaviour
         var edgeCollider = platform.gameObject.GetComponent<EdgeCollider2D>();
         platform.edgeProperties.start = startPoint;
         var points = platform.edgeProperties.points;
-        var vector2S = new Vector2[platform.edgeProperties.pointCount];
+        var rotatedPoints = new Vector2[platform.edgeProperties.pointCount];
         // k is how many stored points exceed pointCount, e.g. 11 stored and 10 used gives k = 1.
-        var k = points.Length - vector2S.Length;
+        var k = points.Length - rotatedPoints.Length;
         // l is how many points fit before wrapping; with 11 points, start 3 and k 1, l = 7.
         var l = platform.edgeProperties.points.Length - startPoint - k;
         var ostOfStartPoint = startPoint + k;
         if (ostOfStartPoint >= points.Length)
             ostOfStartPoint -= points.Length;
-        System.Array.Copy(points, ostOfStartPoint, vector2S, 0, l >= 0 ? l : 0);
+        System.Array.Copy(points, ostOfStartPoint, rotatedPoints, 0, l >= 0 ? l : 0);
         // The head copy starts at index k, after the dropped extra points.
-        System.Array.Copy(points, l >= 0 ? k : Mathf.Abs(l), vector2S, l >= 0 ? l : 0, l >= 0 ? startPoint : vector2S.Length);
-        edgeCollider.points = vector2S;
+        System.Array.Copy(points, l >= 0 ? k : Mathf.Abs(l), rotatedPoints, l >= 0 ? l : 0, l >= 0 ? startPoint : rotatedPoints.Length);
+        edgeCollider.points = rotatedPoints;
     }
 }

@@ -281,7 +281,7 @@ public class LightParticles : MonoBehaviour
             }
             else if (constantDirection.Equals(Vector2.zero))
             {
-                direction = new Vector3(Mathf.Sin(0.017453292F * angle), Mathf.Cos(0.017453292F * angle), 0);
+                direction = new Vector3(Mathf.Sin(Mathf.Deg2Rad * angle), Mathf.Cos(Mathf.Deg2Rad * angle), 0);
             }
             else
             {
@@ -324,26 +324,25 @@ public class LightParticles : MonoBehaviour
             {
                 // The first startParticlesCount particles are skipped forward in time so the
                 // effect looks full right away instead of growing.
-                var speedUpTime = lifeTime;
                 var averageRadius = fadeoutRadius / (particlesCount / (spiralMode ? 6 : 6));
                 // Each pre-warmed particle is skipped a step less, e.g. 160 particles, fadeout
                 // 0.6, lifetime 2.6: the first one lands at 26 * 0.00375 * 2.6 ≈ 0.25 s.
-                var fuckTime = speedUpTime * (averageRadius * startParticlesCount--);
-                positionTweener.Goto(fuckTime, true);
+                var skipTime = lifeTime * (averageRadius * startParticlesCount--);
+                positionTweener.Goto(skipTime, true);
                 // If the skip already passes the fade-in, the particle is set straight to full
                 // size without a tween.
-                if (fuckTime > lifeTime * fadeinRadius)
+                if (skipTime > lifeTime * fadeinRadius)
                 {
                     particle.localScale = Vector3.one * (useConastantParticleRadius ? maxParticleRadius : Random.Range(minParticleRadius, maxParticleRadius));
                 }
                 else
                 {
-                    particle.DOScale(Vector3.one * (useConastantParticleRadius ? maxParticleRadius : Random.Range(minParticleRadius, maxParticleRadius)), lifeTime * fadeinRadius).Goto(fuckTime, true);
+                    particle.DOScale(Vector3.one * (useConastantParticleRadius ? maxParticleRadius : Random.Range(minParticleRadius, maxParticleRadius)), lifeTime * fadeinRadius).Goto(skipTime, true);
                 }
                 if (startParticlesCount <= 0) normalTime = true;
                 // The pre-warm overload shortens the wait by the skipped time so the fade-out
                 // starts on schedule.
-                StartCoroutine(ReturnParticle(particle, fuckTime));
+                StartCoroutine(ReturnParticle(particle, skipTime));
             }
             // Advances the spiral angle once per spawn; a negative step turns the spiral the other
             // way.

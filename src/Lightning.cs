@@ -17,11 +17,11 @@ public class Lightning : MonoBehaviour {
     public bool canUpdated;
 
     float index = 0;
-    float t = 1;
+    float direction = 1;
 
     float max;
 
-    float a = 0.02f;
+    float curvature = 0.02f;
 
     public float length = 4f;
 
@@ -56,7 +56,7 @@ public class Lightning : MonoBehaviour {
     void Start() {
         Create();
         // Hump peak used to normalize bone heights: with defaults (21*3/4)^2*0.02 ≈ 4.96.
-        max = Mathf.Pow(sections * sectionLength / 4, 2) * a;
+        max = Mathf.Pow(sections * sectionLength / 4, 2) * curvature;
         if (enableCollider) {
             box = gameObject.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
@@ -79,8 +79,7 @@ public class Lightning : MonoBehaviour {
         skin = GetComponent<SkinnedMeshRenderer>();
         skin.sharedMaterial = new Material(Shader.Find(colorNegative ? "Negative" : "Platform"));
         skin.sharedMaterial.color = Color.black;
-        Mesh mesh = CreateMesh(sections);
-        skin.sharedMesh = mesh;
+        skin.sharedMesh = CreateMesh(sections);
         skin.rootBone = transform;
         skin.bones = bones.ToArray();
     }
@@ -132,9 +131,9 @@ public class Lightning : MonoBehaviour {
         }
         newMesh.SetVertices(vertices);
         newMesh.boneWeights = boneWeights;
-        Transform bone2 = new GameObject("B").transform;
-        bone2.parent = transform;
-        bones.Add(bone2);
+        Transform endBone = new GameObject("B").transform;
+        endBone.parent = transform;
+        bones.Add(endBone);
         Matrix4x4[] bindPoses = new Matrix4x4[bones.Count];
         for (int i = 0; i < bones.Count; i++) {
             // Bind poses are taken while the rotation is zeroed by Awake.
@@ -145,15 +144,15 @@ public class Lightning : MonoBehaviour {
         return newMesh;
     }
 
-    float f(float x) {
-        float length = sectionLength * sections;
+    float HumpHeight(float x) {
+        float totalLength = sectionLength * sections;
 
         if (x >= 0) {
             // A hump of width 2*(total length/length) peaking mid-width; zero outside it.
-            if (x <= length / this.length) {
-                return x * x * a;
-            } else if (x <= 2 * (length / this.length)) {
-                return (length / this.length - (x - (length / this.length))) * (length / this.length - (x - (length / this.length))) * a;
+            if (x <= totalLength / this.length) {
+                return x * x * curvature;
+            } else if (x <= 2 * (totalLength / this.length)) {
+                return (totalLength / this.length - (x - (totalLength / this.length))) * (totalLength / this.length - (x - (totalLength / this.length))) * curvature;
             } else {
                 return 0;
             }
@@ -197,18 +196,18 @@ public class Lightning : MonoBehaviour {
     void Update() {
         // The last two bones, the final section bone and the extra one, are skipped and stay flat.
         for (int b = bones.Count - 1, i = 0; i < b-1; i++) {
-            float c = f(bones[i].localPosition.x - index);
-            bones[i].localPosition = new Vector3(bones[i].localPosition.x, (i % 2 == 0 ? 1 : -1) * (sectionHeight * c) / max, 0);
-            bones[i].localScale = new Vector3(1f, 1 + Mathf.Sqrt(c), 1);
+            float height = HumpHeight(bones[i].localPosition.x - index);
+            bones[i].localPosition = new Vector3(bones[i].localPosition.x, (i % 2 == 0 ? 1 : -1) * (sectionHeight * height) / max, 0);
+            bones[i].localScale = new Vector3(1f, 1 + Mathf.Sqrt(height), 1);
         }
-        index += Time.deltaTime * speed * t;
+        index += Time.deltaTime * speed * direction;
         // The hump travels until it passes the far end, then reverses; it turns back a hump width
         // before the start.
         if (index > sectionLength * sections) {
-            t = -t;
+            direction = -direction;
             index = sectionLength * sections;
         } else if (index < -sectionLength * (sections / (length / 2))) {
-            t = -t;
+            direction = -direction;
             index = -sectionLength * (sections / (length / 2));
         }
     }

@@ -85,9 +85,9 @@ public class MovingSnake : MonoBehaviour
             // 28 must exist.
             for (int i = 1; i <= 3 * 9; i++)
             {
-                var e = ((i - 1) / 3);
-                var s = ((i - 1) % 3);
-                if (!DataManager.GetSymbol(e, s))
+                var level = (i - 1) / 3;
+                var chapter = (i - 1) % 3;
+                if (!DataManager.GetSymbol(level, chapter))
                 {
                     objToDelete.Add(transform.GetChild(i + 1).gameObject);
                 }
@@ -286,12 +286,12 @@ public class MovingSnake : MonoBehaviour
             /* Сама анимация "тряски" змеи. */
             if (animate)
             {
-                var t = Mathf.PI / Tail.Count * 2;
-                var up = 1f / Tail.Count;
-                var fuck = (0.2f / Tail.Count) * (Tail.Count - i);
+                var phaseStep = Mathf.PI / Tail.Count * 2;
+                var heightStep = 1f / Tail.Count;
+                var lerpReduction = (0.2f / Tail.Count) * (Tail.Count - i);
                 // A travelling sine wave whose size grows toward the tail, while the smoothing
                 // factor rises from 0.01 at the head to 0.21 at the tail.
-                graphics[i].localPosition = Vector3.Lerp(graphics[i].localPosition, Vector3.up * (Mathf.Sin(Time.time * waveSpeed - t * i) * waveHeight * (up * (i + 1))), 0.21f - fuck);
+                graphics[i].localPosition = Vector3.Lerp(graphics[i].localPosition, Vector3.up * (Mathf.Sin(Time.time * waveSpeed - phaseStep * i) * waveHeight * (heightStep * (i + 1))), 0.21f - lerpReduction);
                 float length = 0;
                 if (i == 0)
                 {

@@ -330,11 +330,11 @@ public class Pimpa : MonoBehaviour
 
         // Rebuilds vertices 95 to 150 as evenly spaced in x along one half sine arch of height
         // 0.21.
-        float kVertical = Mathf.Abs(vertices[150].x - vertices[95].x) / 55;
+        float xStep = Mathf.Abs(vertices[150].x - vertices[95].x) / 55;
         for (int i = 95; i <= 150; i++)
         {
             float angle = Mathf.PI / 55 * (i - 95.0f);
-            vertices[i] = new Vector3(vertices[95].x + kVertical * (i - 95), vertices[95].y + Mathf.Sin(angle) * 0.21f, vertices[i].z);
+            vertices[i] = new Vector3(vertices[95].x + xStep * (i - 95), vertices[95].y + Mathf.Sin(angle) * 0.21f, vertices[i].z);
         }
 
         mesh.triangles = triangles;
@@ -375,12 +375,12 @@ public class Pimpa : MonoBehaviour
 
         for (int i = 54; i < 93; i++)
         {
-            float y = Mathf.Abs(vertices[i].x - start.x);
-            float x = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - y * y);
-            y += x * k;
+            float shift = Mathf.Abs(vertices[i].x - start.x);
+            float dy = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - shift * shift);
+            shift += dy * k;
             // Horizontal fold reaches its full amount at progress 0.7 (0.7 * 1.4 = 1) and holds
             // after that.
-            vertices[i].x -= y * (progress < 0.7f ? progress * 1.4f : 1);
+            vertices[i].x -= shift * (progress < 0.7f ? progress * 1.4f : 1);
         }
 
         float ky = UnityEngine.Mathf.Abs(target.x - vertices[150].x);
@@ -389,18 +389,18 @@ public class Pimpa : MonoBehaviour
         k = Mathf.Abs(target.x - start.x) / Mathf.Abs(target.y - start.y);
         for (int i = 153; i < vertices.Length; i++)
         {
-            float y = Mathf.Abs(vertices[i].x - start.x);
-            float x = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - y * y);
-            y += x * k;
-            vertices[i].x += y * (progress < 0.7f ? progress * 1.4f : 1);
+            float shift = Mathf.Abs(vertices[i].x - start.x);
+            float dy = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - shift * shift);
+            shift += dy * k;
+            vertices[i].x += shift * (progress < 0.7f ? progress * 1.4f : 1);
         }
 
         for (int i = 0; i < 19; i++)
         {
-            float y = Mathf.Abs(vertices[i].x - start.x);
-            float x = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - y * y);
-            y += x * k;
-            vertices[i].x += y * (progress < 0.7f ? progress * 1.4f : 1);
+            float shift = Mathf.Abs(vertices[i].x - start.x);
+            float dy = Mathf.Sqrt(Mathf.Pow(Vector3.Distance(vertices[i], start), 2) - shift * shift);
+            shift += dy * k;
+            vertices[i].x += shift * (progress < 0.7f ? progress * 1.4f : 1);
         }
 
         // +- line
@@ -535,11 +535,9 @@ public class Pimpa : MonoBehaviour
         bones[0].parent = rBone;
         bones[0].localPosition = Vector3.up * 0.5f * transform.localScale.y;
 
-        int tmp = 80;
-        for (int i = tmp; i < tmp + 5; i++)
+        for (int i = 80; i < 85; i++)
             boneWeights[i].boneIndex0 = 0;
-        tmp = 161;
-        for (int i = tmp; i < tmp + 4; i++)
+        for (int i = 161; i < 165; i++)
             boneWeights[i].boneIndex0 = 0;
 
         boneWeights[78].boneIndex0 = 1;
@@ -633,7 +631,7 @@ public class Pimpa : MonoBehaviour
 
     private bool exitCoroutine;
     private bool isAborting;
-    private int lastBone;
+    private int lastFrame;
     /// <summary>
     /// A new call while one runs resumes from the last shown frame instead of restarting, so the
     /// mesh does not jump.
@@ -650,18 +648,18 @@ public class Pimpa : MonoBehaviour
         float time = 0.0001f * fadeOutSpeed;
         if (hide)
         {
-            for (int i = (isAborting ? lastBone : 0); i < fadeout.Length; i++)
+            for (int i = (isAborting ? lastFrame : 0); i < fadeout.Length; i++)
             {
-                lastBone = i;
+                lastFrame = i;
                 yield return new WaitForSeconds(time);
                 skinnedMesh.sharedMesh = fadeout[i];
             }
         }
         else
         {
-            for (int i = (isAborting ? lastBone : fadeout.Length - 1); i >= 0; i--)
+            for (int i = (isAborting ? lastFrame : fadeout.Length - 1); i >= 0; i--)
             {
-                lastBone = i;
+                lastFrame = i;
                 yield return new WaitForSeconds(time);
                 skinnedMesh.sharedMesh = fadeout[i];
             }

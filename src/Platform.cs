@@ -144,12 +144,12 @@ public class Platform : Materia
 
         Action<Vector2, Vector2, Vector2, Vector2> addQuad = (a, b, c, d) =>
         {
-            int adh = addVertex(a, new Vector2(0, 0));
-            int beg = addVertex(b, new Vector2(1, 1));
-            int cif = addVertex(c, new Vector2(1, 1));
-            int dkl = addVertex(d, new Vector2(0, 0));
-            addTriangle(adh, beg, cif);
-            addTriangle(cif, dkl, adh);
+            int aIndex = addVertex(a, new Vector2(0, 0));
+            int bIndex = addVertex(b, new Vector2(1, 1));
+            int cIndex = addVertex(c, new Vector2(1, 1));
+            int dIndex = addVertex(d, new Vector2(0, 0));
+            addTriangle(aIndex, bIndex, cIndex);
+            addTriangle(cIndex, dIndex, aIndex);
         };
 
         // The size is divided by the x scale so the strip width stays in world units under
@@ -180,16 +180,16 @@ public class Platform : Materia
             Vector2 linePoint = collider.points[i];
             Vector2 a = linePoint + perps[i - 1] * distanceMeshAbsoluteSize;
             Vector2 b = linePoint + perps[i] * distanceMeshAbsoluteSize;
-            int avh = addVertex(linePoint, new Vector2(0, 0));
-            int aec = addVertex(a, new Vector2(1, 1));
-            int bfd = addVertex(b, new Vector2(1, 1));
-            addTriangle(avh, aec, bfd);
+            int linePointIndex = addVertex(linePoint, new Vector2(0, 0));
+            int aIndex = addVertex(a, new Vector2(1, 1));
+            int bIndex = addVertex(b, new Vector2(1, 1));
+            addTriangle(linePointIndex, aIndex, bIndex);
 
             Vector2 a1 = linePoint - perps[i - 1] * distanceMeshAbsoluteSize;
             Vector2 b1 = linePoint - perps[i] * distanceMeshAbsoluteSize;
-            int a1f = addVertex(a1, new Vector2(1, 1));
-            int b1c = addVertex(b1, new Vector2(1, 1));
-            addTriangle(avh, b1c, a1f);
+            int a1Index = addVertex(a1, new Vector2(1, 1));
+            int b1Index = addVertex(b1, new Vector2(1, 1));
+            addTriangle(linePointIndex, b1Index, a1Index);
         }
 
         platformsDistanceGameObject.AddComponent<MeshRenderer>();
@@ -352,7 +352,7 @@ public class Platform : Materia
                 // position for the first one.
                 time = time * (1 / animationPath.animationPath[i].time);
 
-                Vector3 position = CalculateBezierPoint((float)time,
+                Vector3 position = CalculateBezierPoint(time,
                     i == 0 ? animationPath.transform.position : animationPath.animationPath[(i - 1)].points[2].transform.position,
                     animationPath.animationPath[i].points[0].transform.position, animationPath.animationPath[i].points[1].transform.position,
                     animationPath.animationPath[i].points[2].transform.position);
@@ -374,9 +374,8 @@ public class Platform : Materia
     {
         activity = !activity;
         MeshRenderer mesh = GetComponent<MeshRenderer>();
-        bool condition = activity;
-        GetComponent<EdgeCollider2D>().enabled = condition;
-        mesh.enabled = condition;
+        GetComponent<EdgeCollider2D>().enabled = activity;
+        mesh.enabled = activity;
         // When a platform the character last left vanishes, the character's world colour is
         // switched according to the platform colour.
         if (!activity)
@@ -1109,9 +1108,8 @@ public class Platform : Materia
         if (lifetime > 0 && unseenTime > 0)
         {
             MeshRenderer mesh = GetComponent<MeshRenderer>();
-            bool condition = activity;
-            GetComponent<EdgeCollider2D>().enabled = condition;
-            mesh.enabled = condition;
+            GetComponent<EdgeCollider2D>().enabled = activity;
+            mesh.enabled = activity;
             Invoke("SwitchActivity", activity ? lifetime : unseenTime);
         }
         #endregion

@@ -165,7 +165,6 @@ public class SpriteAnimation : MonoBehaviour
     }
     public void Refresh()
     {
-        MeshFilter meshFilter = GetComponent<MeshFilter>();
-        meshFilter.mesh = frames[currentFrame];
+        GetComponent<MeshFilter>().mesh = frames[currentFrame];
     }
 }

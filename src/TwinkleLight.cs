@@ -26,9 +26,8 @@ public class TwinkleLight : MonoBehaviour
     void SwitchActivity()
     {
         activity = !activity;
-        bool a;
-        GetComponent<MeshRenderer>().enabled = a = activity;
-        GetComponent<PolygonCollider2D>().enabled = a;
+        GetComponent<MeshRenderer>().enabled = activity;
+        GetComponent<PolygonCollider2D>().enabled = activity;
         Invoke("SwitchActivity", activity ? lifetime : unseenTime);
     }
 
