@@ -17,10 +17,10 @@ public class BordersInFinal : MonoBehaviour
     }
 	
 	void FixedUpdate () {
-        Vector3 newTransform = camera.ScreenToWorldPoint(Vector3.zero);
+        Vector3 leftTransform = camera.ScreenToWorldPoint(Vector3.zero);
         Vector3 rightTransform = camera.ScreenToWorldPoint(Vector3.right * camera.pixelWidth);
 
-        leftBorder.position = new Vector3(newTransform.x, leftBorder.position.y, leftBorder.position.z);
+        leftBorder.position = new Vector3(leftTransform.x, leftBorder.position.y, leftBorder.position.z);
         rightBorder.position = new Vector3(rightTransform.x, rightBorder.position.y, rightBorder.position.z);
     }
 }

@@ -81,9 +81,9 @@ public static class DataManager {
     public static int GetSymbolsCount(int level)
     {
         int count = 0;
-        foreach (bool b in symbols[level].isCollected)
+        foreach (bool collected in symbols[level].isCollected)
         {
-            count += b ? 1 : 0;
+            count += collected ? 1 : 0;
         }
 
         return count;

@@ -35,12 +35,11 @@ public class FinalScript : MonoBehaviour {
 	Vector3[] corners = new Vector3[4];
 	uiElement.GetWorldCorners(corners);
     
-        var result = new Rect(
+        return new Rect(
 	    corners[0].x,
 	    corners[0].y,
 	    corners[2].x - corners[0].x,
 	    corners[2].y - corners[0].y);
-	return result;
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ public class FromCameraToCanvas : MonoBehaviour
     public RectTransform obj;
     public Transform target;
     RectTransform canvas;
-    bool t = false;
+    bool isFrozen = false;
 
     void Start()
     {
@@ -20,7 +20,7 @@ public class FromCameraToCanvas : MonoBehaviour
     {
         if (Character.Instance != null)
         {
-            if (!t)
+            if (!isFrozen)
             {
                 Vector2 ViewportPosition = Character.Instance.mainCamera.GetCamera().WorldToViewportPoint(Character.Instance.transform.position);
                 // Viewport 0 to 1 is multiplied by canvas size, which assumes obj is anchored at
@@ -30,7 +30,7 @@ public class FromCameraToCanvas : MonoBehaviour
 
             if (Input.GetKeyDown(KeyCode.N))
             {
-                t = true;
+                isFrozen = true;
                 Canvas cnvs = GetComponent<Canvas>();
                 // Scale factor from the camera's world height and canvas pixels per unit, relative
                 // to twice the width of target.

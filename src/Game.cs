@@ -61,10 +61,10 @@ public class Game : MonoBehaviour
         }
     }
 
-    public static void LogMessage(object obj, string message)
+    public static void LogMessage(object caller, string message)
     {
-        if (obj != null)
-            Debug.Log(string.Format("[{0}]\n{1}", obj.GetType().Name, message));
+        if (caller != null)
+            Debug.Log(string.Format("[{0}]\n{1}", caller.GetType().Name, message));
         else
             Debug.Log(string.Format("[{0}]\n{1}", "Unknown", message));
     }

@@ -152,7 +152,7 @@ public class InGameUI :  MonoBehaviour {
         joystickHintAnimation.Play();
         // Duration here is one loop (delay + 3 × 0.55 + 1.5); with no delay that is 3.15 s, and
         // the tap hint waits this long before it starts.
-        tapDelayTime = (float)joystickHintAnimation.Duration(false);
+        tapDelayTime = joystickHintAnimation.Duration(false);
     }
     void PlayButtonsHintAnimation(float prependAnimationTime) {
         controlButtons.SetActive(true);
@@ -163,21 +163,21 @@ public class InGameUI :  MonoBehaviour {
         // Both buttons pulse to 1.28 times the scale of the left one, so they are expected to
         // share the same base scale.
         Vector2 maxScale = left.localScale * 1.28f;
-        var animSpeed = 0.5f;
+        var animationDuration = 0.5f;
         buttonsHintAnimation = DOTween.Sequence();
         buttonsHintAnimation.PrependInterval(prependAnimationTime);
-        buttonsHintAnimation.Append(left.DOScale(maxScale, animSpeed));
+        buttonsHintAnimation.Append(left.DOScale(maxScale, animationDuration));
         // Going back to localScale works because the value is read while the sequence is built,
         // before the first tween has run.
-        buttonsHintAnimation.Append(left.DOScale(left.localScale, animSpeed));
-        buttonsHintAnimation.Append(right.DOScale(maxScale, animSpeed));
-        buttonsHintAnimation.Append(right.DOScale(right.localScale, animSpeed));
+        buttonsHintAnimation.Append(left.DOScale(left.localScale, animationDuration));
+        buttonsHintAnimation.Append(right.DOScale(maxScale, animationDuration));
+        buttonsHintAnimation.Append(right.DOScale(right.localScale, animationDuration));
         buttonsHintAnimation.AppendInterval(1.5f);
         buttonsHintAnimation.SetLoops(int.MaxValue);
         buttonsHintAnimation.Play();
         // One loop takes 4 × 0.5 + 1.5 = 3.5 s plus the delay, and the tap hint is held back by
         // that amount.
-        tapDelayTime = (float)buttonsHintAnimation.Duration(false);
+        tapDelayTime = buttonsHintAnimation.Duration(false);
     }
     void PlayTapHintAnimation() {
         tapAnimator.JumpToFirstFrame();

@@ -155,9 +155,9 @@ public class LevelInfoAnimationController : MonoBehaviour {
 
                 // At most 45 degrees, the same as StartOpenSymbolAnimation, so scrubbing and
                 // playing end at the same pose.
-                var val = normProgress*45;
-                symbol.GetChild(0).localRotation = Quaternion.Euler(Vector3.forward * val);
-                symbol.GetChild(1).localRotation = Quaternion.Euler(-Vector3.forward * val);
+                var angle = normProgress*45;
+                symbol.GetChild(0).localRotation = Quaternion.Euler(Vector3.forward * angle);
+                symbol.GetChild(1).localRotation = Quaternion.Euler(-Vector3.forward * angle);
 
                 symbol.localScale = symbolDefaultScale * (1 - normProgress);
 
@@ -203,9 +203,9 @@ public class LevelInfoAnimationController : MonoBehaviour {
 
     [ContextMenu("Hide")]
     public void StartOpenSymbolAnimation(float duration) {
-        const float val = 45;
-        symbol.GetChild(0).DOLocalRotate(Vector3.forward * val, duration).SetEase(Ease.Linear);
-        symbol.GetChild(1).DOLocalRotate(-Vector3.forward * val, duration).SetEase(Ease.Linear);
+        const float angle = 45;
+        symbol.GetChild(0).DOLocalRotate(Vector3.forward * angle, duration).SetEase(Ease.Linear);
+        symbol.GetChild(1).DOLocalRotate(-Vector3.forward * angle, duration).SetEase(Ease.Linear);
         symbol.DOScale(0, duration).SetEase(Ease.Linear);
         text.DOAnchorPos(new Vector2(text.anchoredPosition.x, textHiddenYPosition), duration).SetEase(Ease.Linear);
 

@@ -455,7 +455,7 @@ public class LevelPreview : MonoBehaviour
         // when a previous tween was cut short.
         chapterSwitcherParent.anchoredPosition = new Vector2(200, 0);
         chapterSwitcherParent.DOAnchorPos(Vector2.zero, time);
-        backButton.anchoredPosition = new Vector2(-100, backButton.anchoredPosition.y);
+        backButton.anchoredPosition = new Vector2(backButtonHiddenPositionX, backButton.anchoredPosition.y);
         backButton.DOAnchorPosX(backButtonVisiblePositionX, time);
         isVisibleUI = true;
         if (DataManager.containedData.wasZoomUsed)
@@ -484,8 +484,8 @@ public class LevelPreview : MonoBehaviour
         chapterSwitcherParent.anchoredPosition = Vector2.zero;
         chapterSwitcherParent.DOAnchorPos(new Vector2(200, 0), time);
         backButton.anchoredPosition = new Vector2(backButtonVisiblePositionX, backButton.anchoredPosition.y);
-        // Here -100 matches backButtonHiddenPositionX, the position the show path starts from.
-        backButton.DOAnchorPosX(-100, time);
+        // Back to the position the show path starts from.
+        backButton.DOAnchorPosX(backButtonHiddenPositionX, time);
         isVisibleUI = false;
     }
 
@@ -612,7 +612,7 @@ public class LevelPreview : MonoBehaviour
         int deltaChapters = Mathf.Abs(chapterIndex - indexOfFocusedChapter);
         // Only a move to a neighbouring chapter skips the focus reordering below. Longer jumps
         // pass over other rounds, so the focus has to change its draw order on the way.
-        bool startsFromZero = (deltaChapters == 1);
+        bool isNeighbourSwitch = (deltaChapters == 1);
         // Later hops add a third of the base time each. With normalSwitchDuration 0.6, a jump of 3
         // chapters lasts 0.6 + 2 × 0.2 = 1.0 s.
         float movementDuration = normalSwitchDuration + (deltaChapters - 1) * (normalSwitchDuration / 3f);
@@ -677,7 +677,7 @@ public class LevelPreview : MonoBehaviour
 
         // The reorder runs as its own sequence started from a callback, so its intervals run
         // alongside the focus move instead of making the outer sequence longer.
-        if (!startsFromZero)
+        if (!isNeighbourSwitch)
         {
             Sequence swapOrderSeq = DOTween.Sequence();
             swapOrderSeq.AppendInterval(movementDuration * 0.2f);

@@ -139,9 +139,9 @@ public class MainCamera : MonoBehaviour
 
 		// Narrow screens (aspect below about 1.43) get a larger size to keep the 16:9 width, e.g.
 		// at 4:3 8.5 becomes 8.5 * 1.778 / 1.333 ≈ 11.33.
-		if (camera.aspect < (float)16 / 12 + 0.1f)
+		if (camera.aspect < 16f / 12 + 0.1f)
         {
-            float aspect = (float)16 / 9;
+            float aspect = 16f / 9;
             normalCameraSize *= aspect / camera.aspect;
         }
 

@@ -693,8 +693,8 @@ public class MobileMenu : MonoBehaviour
 
         // Converts the symbol's on-screen pixel width to the 1920-wide reference. A symbol 100 px
         // wide on a 1280 px screen gives 150.
-        float aspect = 1920.0f / Screen.width * symbolRect.width;
-        symbOnPopUp[curSymbolIndex % 3].GetComponent<RectTransform>().sizeDelta = Vector2.one * aspect;
+        float symbolSize = 1920.0f / Screen.width * symbolRect.width;
+        symbOnPopUp[curSymbolIndex % 3].GetComponent<RectTransform>().sizeDelta = Vector2.one * symbolSize;
 
         symbOnPopUp[curSymbolIndex % 3].GetComponent<RectTransform>().DOSizeDelta(Vector2.one * 50f, 2.5f);
         symbOnPopUp[curSymbolIndex % 3].transform.DOMove(oldPosition, 2.5f);
@@ -782,7 +782,7 @@ public class MobileMenu : MonoBehaviour
             InitGooglePlayGamesPlatform();
             if (!Social.localUser.authenticated) {
                 Debug.Log("Calling Social.localUser.Authenticate");
-                Social.localUser.Authenticate(callback => {
+                Social.localUser.Authenticate(success => {
                 });
             }
         }

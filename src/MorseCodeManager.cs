@@ -98,12 +98,12 @@ public class MorseCodeManager : MonoBehaviour
 
         if(string.IsNullOrEmpty(bitcode) || bitcode.Length < 32)
         {
-            char[] dividend = new char[32 - (bitcode.Length)];
+            char[] padding = new char[32 - (bitcode.Length)];
            
-            for (int i = 0; i < dividend.Length; i++)
-                dividend[i] = '0';
+            for (int i = 0; i < padding.Length; i++)
+                padding[i] = '0';
 
-            bitcode = new string(dividend) + bitcode;
+            bitcode = new string(padding) + bitcode;
         }
 
         return bitcode;

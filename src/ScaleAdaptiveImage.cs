@@ -32,6 +32,4 @@ public class ScaleAdaptiveImage : MonoBehaviour {
         }
         GetComponent<Image>().sprite = sprites[currentSpriteIndex];
     }
-
-    private static System.Comparison<Sprite> sh;
 }

@@ -77,7 +77,7 @@ public class Spiral : MonoBehaviour
         
         // Each whole unit of gr is one golden-ratio section, a quarter turn. The fractional part
         // is bent by 1/positionFactor so points are spaced unevenly inside a section.
-        float gr = (float)amountOfGgoldenRatioSections * time;
+        float gr = amountOfGgoldenRatioSections * time;
         var gri = Mathf.FloorToInt(gr);
         gr = gri + Mathf.Pow(gr - gri, 1 / positionFactor);
 
@@ -104,8 +104,7 @@ public class Spiral : MonoBehaviour
             // quarter turn per section.
             float angle = 180 - centerAngle * gr;
         periodRadius *= (1 + Mathf.Sin(Mathf.Deg2Rad * Mathf.Pow(time,pow) * 360 * timeScaler + moveTime) * sinHeight);
-        var pointPos = spiralPosition + new Vector2(Mathf.Cos(Mathf.Deg2Rad * angle), Mathf.Sin(Mathf.Deg2Rad * angle)) * periodRadius;
-        return pointPos;
+        return spiralPosition + new Vector2(Mathf.Cos(Mathf.Deg2Rad * angle), Mathf.Sin(Mathf.Deg2Rad * angle)) * periodRadius;
     }
 
     private void Awake()
@@ -114,7 +113,7 @@ public class Spiral : MonoBehaviour
         InitButtons();
         // Scroll distance between neighbouring buttons. For example, 5 sections with factor 2 give
         // 0.1.
-        scrollStepBetweenButtons = 1f / ((float)amountOfGgoldenRatioSections * buttonsDistanceFactor);
+        scrollStepBetweenButtons = 1f / (amountOfGgoldenRatioSections * buttonsDistanceFactor);
         // Integer division, so any leftover buttons are not counted as levels.
         numLevels = buttons.Count / amountOfButtonsCycles;
 
@@ -549,7 +548,7 @@ public class Spiral : MonoBehaviour
     private int GetSelectedButtonIndex()
     {
         // Rounds to the nearest button and wraps negatives into 0..Count-1.
-        var buttonIndex = (int) Convert.ToInt32(-actualScrollValue / scrollStepBetweenButtons);
+        var buttonIndex = Convert.ToInt32(-actualScrollValue / scrollStepBetweenButtons);
         var modButtonIndex = buttonIndex % buttons.Count;
 
         if (modButtonIndex < 0)
@@ -698,7 +697,7 @@ public class Spiral : MonoBehaviour
 
         public float GetAverageSpeed()
         {
-            var skewedAmountValues = 0;
+            var validSampleCount = 0;
             float sum = 0;
 
             if (data != null)
@@ -710,13 +709,13 @@ public class Spiral : MonoBehaviour
                     if (safe_dt > float.Epsilon)
                     {
                         sum += pair.x/safe_dt;
-                        skewedAmountValues++;
+                        validSampleCount++;
                     }
                 }
             }
 
-            if (skewedAmountValues > 0)
-                return sum/skewedAmountValues;
+            if (validSampleCount > 0)
+                return sum/validSampleCount;
 
             return 0f;
         }

@@ -59,9 +59,9 @@ public class TrailerScript : MonoBehaviour
         {
             // Stars are placed uniformly inside a rectangle of starsArea centred on the origin,
             // using a random template from referenceStars, which must not be empty.
-            Transform tempStar = ((GameObject)Instantiate(referenceStars[Random.Range(0, referenceStars.Length)], 
+            Transform tempStar = Instantiate(referenceStars[Random.Range(0, referenceStars.Length)], 
                                                             new Vector3(Random.Range(-starsArea.x / 2, starsArea.x / 2), Random.Range(-starsArea.y / 2, starsArea.y / 2), 0f), 
-                                                                Quaternion.identity)).transform;
+                                                                Quaternion.identity).transform;
 
             // Scale randomization
             float percentX = Mathf.Abs(1f / (starsArea.x / 2) * tempStar.localPosition.x);
