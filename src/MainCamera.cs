@@ -285,8 +285,6 @@ public class MainCamera : MonoBehaviour
 		MobileMenu.Instance.levelPreviewSection.FinishChapter();
 		yield break;
 	}
-    static Action py;
-
 
 	void FixedUpdate()
 	{
